@@ -1,0 +1,16 @@
+using System;
+using Microsoft.VisualBasic;
+
+namespace QuabeTro.Windows.Forms.AutoComplete
+{
+    [Flags()]
+    public enum AutoCompleteOptions
+    {
+        AutoSuggest = 0x1,
+        AutoAppend = 0x2,
+        FilterPrefixes = 0x8,
+        RightToLeftReading = 0x40,
+        UpDownKeyDropsList = 0x20,
+        UseTabKey = 0x10
+    }
+}

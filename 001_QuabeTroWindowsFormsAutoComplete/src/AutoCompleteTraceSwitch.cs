@@ -1,0 +1,34 @@
+using System.Diagnostics;
+
+namespace QuabeTro.Windows.Forms.AutoComplete
+{
+	/// <summary>
+	/// Specifies the <see cref="TraceSwitch"/> that is used by this assembly.
+	/// </summary>
+	sealed class AutoCompleteTraceSwitch : TraceSwitch
+	{
+		private AutoCompleteTraceSwitch() 
+			: base(Common.TraceSwitchName, Common.TraceCategory)
+		{}
+		
+		public static AutoCompleteTraceSwitch Switch {
+			get {
+				if (_Instance == null) {
+					System.Type typ = typeof(AutoCompleteTraceSwitch);
+					System.Threading.Monitor.Enter(typ);
+					try {
+						if (_Instance == null) {
+							_Instance = new AutoCompleteTraceSwitch();
+						}
+					}
+					finally {
+						System.Threading.Monitor.Exit(typ);
+					}
+				}
+				return _Instance;
+			}
+		}
+
+		private static AutoCompleteTraceSwitch _Instance;
+	}
+}

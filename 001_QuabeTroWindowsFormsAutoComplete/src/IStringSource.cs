@@ -1,0 +1,11 @@
+namespace QuabeTro.Windows.Forms.AutoComplete
+{
+    public interface IStringSource
+    {
+        void Load();
+        void Save();
+        void AddString(string s);
+        void RemoveString(string s);
+        int Count { get; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Web;
+using System.Windows.Forms;
+
+namespace SharpReader.Subscriptionserver {
+	/// <summary>
+	/// Returns the address of the page shown at this moment.
+	/// </summary>
+	public delegate string GetCurrentPageDelegate();
+
+	/// <summary>
+	/// Delegate definition for Subscribing to the new feed event.
+	/// </summary>
+	public delegate void NewSubscriptionDelegate(string url);
+}

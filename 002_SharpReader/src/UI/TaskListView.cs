@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+using log4net;
+using SharpReader.Model;
+using SharpReader.Properties;
+using global::QuabeTro.Windows.Forms;
+
+namespace SharpReader.UI {
+}
