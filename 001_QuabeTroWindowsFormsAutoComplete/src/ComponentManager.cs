@@ -561,7 +561,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 
 		private void ReleaseAutoCompleteObject()
 		{
-			if (this._AutoCompleteObject != null)
+			if (this._AutoCompleteObject != null && System.Runtime.InteropServices.Marshal.IsComObject(this._AutoCompleteObject))
 			{
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(this._AutoCompleteObject);
 			}
@@ -570,7 +570,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 
 		private void ReleaseAutoCompleteList()
 		{
-			if (_AutoCompleteList != null && !(_AutoCompleteList is StringSourceACListAdapter))
+			if (_AutoCompleteList != null && !(_AutoCompleteList is StringSourceACListAdapter) && System.Runtime.InteropServices.Marshal.IsComObject(_AutoCompleteList))
 			{
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(RuntimeHelpers.GetObjectValue(_AutoCompleteList));
 			}

@@ -413,13 +413,15 @@ namespace QuabeTro.Windows.Forms.AutoComplete
         {
         }
 
-        internal bool EndInitCalled
+        public bool EndInitCalled
         {
             get
             {
                 return this._EndInitCalled;
             }
         }
+
+        internal new bool DesignMode { get { return base.DesignMode; } }
 
         static FormManager()
         {

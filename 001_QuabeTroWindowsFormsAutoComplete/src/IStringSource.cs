@@ -7,5 +7,6 @@ namespace QuabeTro.Windows.Forms.AutoComplete
         void AddString(string s);
         void RemoveString(string s);
         int Count { get; }
+        string this[int index] { get; }
     }
 }

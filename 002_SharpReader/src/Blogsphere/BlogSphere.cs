@@ -198,7 +198,7 @@ public class BlogSphere
 						// Links to the item's own link or permalink guid are not recorded, so an
 						// item is never listed as linking to or responding to itself.
 						if (url_absolute != item.Link && url_absolute != item_guid_link &&
-							!ahrefsInDescription.Contains(url_absolute))
+							!System.Linq.Enumerable.Any(System.Linq.Enumerable.Cast<AHref>(ahrefsInDescription), a => a.Link == url_absolute))
 						{
 							ahrefsInDescription.Add(ahref);
 							AddKeyAndValueToHashtable(_url_2_rssItemThatLinksToIt, url_absolute, item);

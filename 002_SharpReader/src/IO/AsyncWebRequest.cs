@@ -262,7 +262,7 @@ namespace SharpReader.IO {
 
 					// We win!
 					return msDecode;
-				} catch (ICSharpCode.SharpZipLib.ZipException) {
+				} catch (ICSharpCode.SharpZipLib.SharpZipBaseException) {
 					// Only deflate gets a second try, with a raw inflater that expects no zlib
 					// header; gzip errors and a second deflate failure are rethrown.
 					if (!triedNoHeaders && contentEncoding == "deflate") {

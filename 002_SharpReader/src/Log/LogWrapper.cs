@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using log4net;
-using log4net.spi;
+using log4net.Core;
 
 namespace SharpReader.Log {
 	/// <summary>
@@ -101,6 +101,32 @@ namespace SharpReader.Log {
 		public void Fatal(object message, Exception t) {
 			Log("FATAL", message, t);
 		}
+
+		public void DebugFormat(string format, params object[] args) { Log("DEBUG", string.Format(format, args)); }
+		public void DebugFormat(string format, object arg0) { Log("DEBUG", string.Format(format, arg0)); }
+		public void DebugFormat(string format, object arg0, object arg1) { Log("DEBUG", string.Format(format, arg0, arg1)); }
+		public void DebugFormat(string format, object arg0, object arg1, object arg2) { Log("DEBUG", string.Format(format, arg0, arg1, arg2)); }
+		public void DebugFormat(IFormatProvider provider, string format, params object[] args) { Log("DEBUG", string.Format(provider, format, args)); }
+		public void InfoFormat(string format, params object[] args) { Log("INFO", string.Format(format, args)); }
+		public void InfoFormat(string format, object arg0) { Log("INFO", string.Format(format, arg0)); }
+		public void InfoFormat(string format, object arg0, object arg1) { Log("INFO", string.Format(format, arg0, arg1)); }
+		public void InfoFormat(string format, object arg0, object arg1, object arg2) { Log("INFO", string.Format(format, arg0, arg1, arg2)); }
+		public void InfoFormat(IFormatProvider provider, string format, params object[] args) { Log("INFO", string.Format(provider, format, args)); }
+		public void WarnFormat(string format, params object[] args) { Log("WARN", string.Format(format, args)); }
+		public void WarnFormat(string format, object arg0) { Log("WARN", string.Format(format, arg0)); }
+		public void WarnFormat(string format, object arg0, object arg1) { Log("WARN", string.Format(format, arg0, arg1)); }
+		public void WarnFormat(string format, object arg0, object arg1, object arg2) { Log("WARN", string.Format(format, arg0, arg1, arg2)); }
+		public void WarnFormat(IFormatProvider provider, string format, params object[] args) { Log("WARN", string.Format(provider, format, args)); }
+		public void ErrorFormat(string format, params object[] args) { Log("ERROR", string.Format(format, args)); }
+		public void ErrorFormat(string format, object arg0) { Log("ERROR", string.Format(format, arg0)); }
+		public void ErrorFormat(string format, object arg0, object arg1) { Log("ERROR", string.Format(format, arg0, arg1)); }
+		public void ErrorFormat(string format, object arg0, object arg1, object arg2) { Log("ERROR", string.Format(format, arg0, arg1, arg2)); }
+		public void ErrorFormat(IFormatProvider provider, string format, params object[] args) { Log("ERROR", string.Format(provider, format, args)); }
+		public void FatalFormat(string format, params object[] args) { Log("FATAL", string.Format(format, args)); }
+		public void FatalFormat(string format, object arg0) { Log("FATAL", string.Format(format, arg0)); }
+		public void FatalFormat(string format, object arg0, object arg1) { Log("FATAL", string.Format(format, arg0, arg1)); }
+		public void FatalFormat(string format, object arg0, object arg1, object arg2) { Log("FATAL", string.Format(format, arg0, arg1, arg2)); }
+		public void FatalFormat(IFormatProvider provider, string format, params object[] args) { Log("FATAL", string.Format(provider, format, args)); }
 
 		public bool IsDebugEnabled {
 			get { return true; }

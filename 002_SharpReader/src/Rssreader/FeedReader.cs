@@ -195,10 +195,10 @@ namespace SharpReader.Rssreader
 					"Undefined root element: " + tagName, 
 					(string)tagName, null);
 
-			// A default namespace that is not in the name table is kept so that its elements are
-			// still read as RSS.
+			// An RSS root's default namespace that is not a known RSS one is kept so that its
+			// elements are still read as RSS.
 			string defaultNamespace = _xmlReader.LookupNamespace(string.Empty);
-			if ((defaultNamespace != null) && !_feedNameTable.Contains(defaultNamespace))
+			if ((defaultNamespace != null) && (_feedType == FeedType.RSS) && !isStandardRssNamespace(defaultNamespace))
 				_unknownDefaultNamespace = defaultNamespace;
             
 			Uri xmlBase = null;
@@ -1227,7 +1227,7 @@ namespace SharpReader.Rssreader
 						|| (namespaceURI == _feedNameTable.InternNamespaceUserlandRss20) 
 						|| (namespaceURI == _feedNameTable.InternNamespaceRss20))
 						item.Author = ReadTagContentsSafe(false);
-					else if (namespaceURI == _feedNameTable.InternNamespaceAtom03)
+					else if ((namespaceURI == _feedNameTable.InternNamespaceAtom03) || (namespaceURI == _feedNameTable.InternNamespaceAtom))
 						item.Author = ReadAtomAuthor();
 				}
 				else if (tagName == _feedNameTable.InternSource)

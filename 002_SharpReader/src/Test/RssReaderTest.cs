@@ -52,7 +52,7 @@ namespace SharpReader.Test {
 			// Neither constructor argument is needed to parse; only Contents and Name are set
 			// here.
 			RssFeed feed = new RssFeed(null, null);
-			FeedReader fr = new FeedReader();
+			FeedReader fr = new FeedReader(null);
 			feed.Contents = fr.ReadFeed(rssStream);
 			feed.Name = feed.Contents.Title;
 
@@ -179,10 +179,10 @@ namespace SharpReader.Test {
 
 		[Test]
 		public void testXmlFile() {
-			// Reads test.xml from the working directory; the test fails if that file is not there.
-			using(Stream xmlStream = File.OpenRead("test.xml")) {
+			// Reads the test data's test.xml beside the test assembly; the test fails if that file is not there.
+			using(Stream xmlStream = File.OpenRead(Path.Combine(TestContext.CurrentContext.TestDirectory, "data", "test.xml"))) {
 				RssFeed feed = new RssFeed(null, null);
-				FeedReader fr = new FeedReader();
+				FeedReader fr = new FeedReader(null);
 				feed.Contents = fr.ReadFeed(xmlStream);
 				feed.Name = feed.Contents.Title;
 			}
@@ -243,11 +243,13 @@ namespace SharpReader.Test {
 			DateTime.ParseExact("2003-05-30T03:01:03-07", "yyyy'-'MM'-'dd'T'HH':'mm':'sszz", new CultureInfo("en-US"), DateTimeStyles.AllowWhiteSpaces);
 		}
 
+		private ManualResetEvent _requestDone = new ManualResetEvent(false);
+
 		[Test]
 		public void AsyncRequest() {
-			// Needs network access; the test returns before the download finishes, so the
-			// callbacks may print after it has passed or not at all.
-			HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://www.microsoft.com");
+			// Served on loopback; the test waits (bounded) for the completion callback.
+			using (SharpReader.Tests.CoreTestServer server = new SharpReader.Tests.CoreTestServer(c => SharpReader.Tests.CoreTestServer.Send(c, "hello"))) {
+			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(server.BaseUrl);
 			AsyncWebRequest.Get(req, new RequestCompleteCallback(WebRequestComplete), new ExceptionCallback(WebRequestException),
 				null, null, null, null);
 
@@ -255,6 +257,8 @@ namespace SharpReader.Test {
 			// Prints the calling thread, so it can be compared with the thread that runs the
 			// completion or exception callback.
 			displayThreadInfo();
+			Assert.IsTrue(_requestDone.WaitOne(10000), "request completed");
+			}
 		}
 
 		private static void displayThreadInfo() {
@@ -275,6 +279,7 @@ namespace SharpReader.Test {
 				for (string line = sr.ReadLine(); line != null; line = sr.ReadLine())
 					Console.WriteLine(line);
 			}
+			_requestDone.Set();
 		}
 
 		private void WebRequestException(Exception e) {

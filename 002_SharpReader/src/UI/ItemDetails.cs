@@ -3,9 +3,7 @@ using log4net;
 using log4net.Config;
 using System.Xml.Serialization;
 using SharpReader.Model;
-using SharpReader.Properties;
 using SharpReader.Util;
-using Genghis;
 
 namespace SharpReader.UI {
 	/// <summary>

@@ -12,8 +12,6 @@ using System.Windows.Forms.Design;
 
 // 3d-party dlls
 using Pritatia.Components;
-using Genghis;
-using ICSharpCode.SharpZipLib.Checksums; 
 using ICSharpCode.SharpZipLib.Zip; 
 using log4net;
 using SHDocVw;
@@ -22,14 +20,12 @@ using SHDocVw;
 using SharpReader.Settings;
 using SharpReader.Util;
 using SharpReader.Model;
-using SharpReader.Controls;
-using SharpReader.Addin;
 using SharpReader.Blogsphere;
 using System.Collections.Generic;
 
 namespace SharpReader.UI
 {
-	public partial class SharpReaderForm : System.Windows.Forms.Form, IMessageFilter, DWebBrowserEvents, IOleClientSite
+	public partial class SharpReaderForm : System.Windows.Forms.Form, IMessageFilter, DWebBrowserEvents
 	{
 		private void miLockItem_Click(object sender, System.EventArgs e)
 		{
@@ -334,7 +330,7 @@ namespace SharpReader.UI
 		{
 			foreach (ListViewItem lvItem in _listView.SelectedItems)
 			{
-				ILinkable linkable = lvItem.Tag as RssItem;
+				ILinkable linkable = lvItem.Tag as ILinkable;
                 if (linkable != null) OpenUrlInSeparateWindow(linkable.Link);
 			}
 		}
@@ -379,6 +375,7 @@ namespace SharpReader.UI
 						node.Remove();
 						t.Remove();
 						UpdateTreeNodeText(parent, true, false);
+						_appSettings.SubscriptionsNeedSave();
 					}
 				}
 			}
@@ -771,7 +768,7 @@ namespace SharpReader.UI
 					url = url.Substring(1);
 			}
 
-			if (url.IndexOf ( ":/" ) == -1) 
+			if (url.IndexOf ( ":/" ) == -1 && url.Trim().Length > 0) 
 			{
 				if (url.IndexOf ( "." )== -1)
 					return url = "http://www." + url + ".com";
@@ -876,7 +873,7 @@ namespace SharpReader.UI
 					if (feed != null)
 						_nodeProperties.SelectedObject = new FeedProperties(feed, this);
 					else
-						throw new Exception("Unknown feedNode-type: " + feed.GetType().ToString());
+						throw new Exception("Unknown feedNode-type: " + _currentFeedNode.GetType().ToString());
 				}
 
 				SetNodePropertiesDefaultValues(_currentFeedNode);

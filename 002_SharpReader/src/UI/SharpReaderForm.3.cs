@@ -20,7 +20,7 @@ using SharpReader.Settings;
 using SharpReader.OPML;
 
 namespace SharpReader.UI {
-	public partial class SharpReaderForm : Form, IMessageFilter, DWebBrowserEvents, IOleClientSite {
+	public partial class SharpReaderForm : Form, IMessageFilter, DWebBrowserEvents {
        /// <summary>
        /// The window handles two raw messages here. WM_QUERYENDSESSION sets _forceShutdown first,
        /// so the Closing handler lets the form close instead of hiding it. WM_COPYDATA carries a
@@ -395,12 +395,11 @@ namespace SharpReader.UI {
 					}
 
 					newCategory = opml.ToRssFeedsCategory(_appSettings.SubscribedFeeds);
-					string subscriptionName = _loadSubscriptionsDialog.FileName;
-					// Keeps only the file name after the last backslash in the path. A path with
-					// no backslash is used as it is.
-					int ofs = subscriptionName.LastIndexOf('\\');
-					if(ofs > 0)
-						subscriptionName = subscriptionName.Substring(ofs + 1);
+					// a file without <body> holds no subscriptions
+					if(newCategory == null)
+						return;
+					// Keeps only the file name of the path.
+					string subscriptionName = Path.GetFileName(_loadSubscriptionsDialog.FileName);
 					newCategory.Name = "Imported from " + subscriptionName;
 					if(opml.Head != null && opml.Head.Title != null)
 						newCategory.Name = newCategory.Name + " (" + opml.Head.Title + ")";
@@ -527,7 +526,7 @@ namespace SharpReader.UI {
 			lvhti.iItem =
 			lvhti.iSubItem = 0;
 
-			Win32API.SendMessage(_listView.Handle, (int)(Msgs.LVM_SUBITEMHITTEST), 0, ref lvhti);
+			Win32API.SendMessage(_listView.Handle, (int)(Win32API.LVM_SUBITEMHITTEST), 0, ref lvhti);
 			// Only a click on the state icon (the plus/minus) toggles expansion; a click elsewhere
 			// on the row is ignored here.
 			if(lvhti.flags == ListViewHitTestFlags.LVHT_ONITEMSTATEICON) {

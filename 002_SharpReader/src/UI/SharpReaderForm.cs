@@ -8,18 +8,13 @@ using System.Threading;
 using Microsoft.Win32;
 using SHDocVw;
 using log4net;
-using SharpReader.RssSource;
-using SharpReader.DiscoverySource;
 using SharpReader.Util;
-using SharpReader.Cache;
 using Pritatia.Components;
 using Timer = System.Windows.Forms.Timer;
-using XmlUtil = RssBandit.Util.XmlUtil;
-using XmlNamespaces = SharpReader.Util.XmlNamespaces;
 
 
 namespace SharpReader.UI {
-	public partial class SharpReaderForm : System.Windows.Forms.Form, IMessageFilter, DWebBrowserEvents, IOleClientSite {
+	public partial class SharpReaderForm : System.Windows.Forms.Form, IMessageFilter, DWebBrowserEvents {
 		/// <summary>
 		/// Designer-generated layout. Controls are added in reverse dock order: the web browser
 		/// fills whatever space is left by the toolbar, status bar, left panel, filter and list

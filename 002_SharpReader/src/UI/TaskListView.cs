@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using log4net;
 using SharpReader.Model;
-using SharpReader.Properties;
 using global::QuabeTro.Windows.Forms;
 
 namespace SharpReader.UI {

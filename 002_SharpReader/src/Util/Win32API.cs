@@ -16,10 +16,20 @@ namespace SharpReader.Util {
 			LVM_SUBITEMHITTEST  = LVM_FIRST + 57;
 
 		/// <summary>
-		/// Handles calls to user32.SendMessage
+		/// Stands in for user32.SendMessage, which Mono lacks: the message goes to the window
+		/// procedure of the control of this process that has the handle; 0 when there is none.
 		/// </summary>
-		[DllImport ("user32.dll", CharSet=System.Runtime.InteropServices.CharSet.Auto)]
-		public static extern int SendMessage(IntPtr hWnd, int wMsg, int wParam, int lParam);
+		public static int SendMessage(IntPtr hWnd, int wMsg, int wParam, int lParam) {
+			return Deliver(hWnd, wMsg, new IntPtr(wParam), new IntPtr(lParam));
+		}
+
+		private static int Deliver(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam) {
+			Control control = Control.FromHandle(hWnd);
+			if (control == null) return 0;
+			Message m = Message.Create(hWnd, wMsg, wParam, lParam);
+			control.WindowTarget.OnMessage(ref m);
+			return m.Result.ToInt32();
+		}
 
 		/// <summary>
 		/// Handles calls to user32.PostMessage
@@ -37,32 +47,69 @@ namespace SharpReader.Util {
 		/// <summary>
 		/// For finding next/previous elements.
 		/// </summary>
-		[DllImport("User32.dll")]
-		public static extern IntPtr GetWindow(IntPtr hWnd, IntPtr wCmd);
+		public static IntPtr GetWindow(IntPtr hWnd, IntPtr wCmd) {
+			// stand-in: only GW_CHILD (5), the first child control
+			Control control = Control.FromHandle(hWnd);
+			return wCmd.ToInt32() == 5 && control != null && control.Controls.Count > 0 ? control.Controls[0].Handle : IntPtr.Zero;
+		}
 		/// <summary>
 		/// Win32 handle of the window that gets keyboard input; returns the handle of the window
 		/// that had focus before.
 		/// </summary>
-		[DllImport("User32.dll")]
-		public static extern IntPtr SetFocus(IntPtr hWnd);
+		public static IntPtr SetFocus(IntPtr hWnd) {
+			IntPtr previous = GetFocus();
+			Control control = Control.FromHandle(hWnd);
+			if (control != null) control.Focus();
+			return previous;
+		}
 		/// <summary>
 		/// Returns the handle of the window on this thread's queue that has keyboard focus, or zero
 		/// if none does.
 		/// </summary>
-		[DllImport("User32.dll")]
-		public static extern IntPtr GetFocus();
+		public static IntPtr GetFocus() {
+			foreach (Form form in Application.OpenForms) {
+				Control control = form;
+				while (control.ContainsFocus && !control.Focused) {
+					Control child = null;
+					foreach (Control c in control.Controls)
+						if (c.ContainsFocus) child = c;
+					if (child == null) break;
+					control = child;
+				}
+				if (control.Focused) return control.Handle;
+			}
+			return IntPtr.Zero;
+		}
 
 		/// <summary>
-		/// The user32.SendMessage for variatns that require a ref parameter.
+		/// Stands in for user32.SendMessage with LVM_SUBITEMHITTEST: the list view's own hit test.
 		/// </summary>
-		[DllImport ("user32.dll", CharSet=System.Runtime.InteropServices.CharSet.Auto)]
-		internal static extern int SendMessage(IntPtr hWnd, int wMsg, int wParam, ref LV_HITTESTINFO lParam);
+		internal static int SendMessage(IntPtr hWnd, int wMsg, int wParam, ref LV_HITTESTINFO lParam) {
+			ListView listView = Control.FromHandle(hWnd) as ListView;
+			ListViewHitTestInfo hit = listView == null || wMsg != LVM_SUBITEMHITTEST ? null : listView.HitTest(lParam.pt.x, lParam.pt.y);
+			if (hit == null || hit.Item == null) {
+				lParam.flags = ListViewHitTestFlags.LVHT_NOWHERE;
+				return lParam.iItem = -1;
+			}
+			lParam.flags = hit.Location == ListViewHitTestLocations.StateImage ? ListViewHitTestFlags.LVHT_ONITEMSTATEICON
+				: hit.Location == ListViewHitTestLocations.Image ? ListViewHitTestFlags.LVHT_ONITEMICON : ListViewHitTestFlags.LVHT_ONITEMLABEL;
+			lParam.iSubItem = hit.SubItem == null ? 0 : hit.Item.SubItems.IndexOf(hit.SubItem);
+			return lParam.iItem = hit.Item.Index;
+		}
 		/// <summary>
 		/// Overload for WM_COPYDATA; the receiver reads the buffer that lpData points to only
 		/// during the call, so the sender must keep it alive until SendMessage returns.
 		/// </summary>
-		[DllImport ("user32.dll", CharSet=System.Runtime.InteropServices.CharSet.Auto)]
-		internal static extern int SendMessage(IntPtr hWnd, int wMsg, int wParam, ref COPYDATASTRUCT lParam);
+		internal static int SendMessage(IntPtr hWnd, int wMsg, int wParam, ref COPYDATASTRUCT lParam) {
+			// stand-in: delivered within this process only
+			IntPtr data = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(COPYDATASTRUCT)));
+			try {
+				Marshal.StructureToPtr(lParam, data, false);
+				return Deliver(hWnd, wMsg, new IntPtr(wParam), data);
+			} finally {
+				Marshal.FreeHGlobal(data);
+			}
+		}
 		/// <summary>
 		/// Sent when the session is ending; a window that answers zero asks Windows not to end the
 		/// session.
@@ -87,10 +134,13 @@ namespace SharpReader.Util {
 		public static extern bool IsNetworkAlive(out int flags);
 
 		/// <summary>
-		/// Handles calls to wininet.dll InternetGetConnectedState
+		/// Stands in for wininet.dll InternetGetConnectedState, which Mono lacks: the framework
+		/// tells whether a network connection is available; flags is always 0.
 		/// </summary>
-		[ DllImport ( "wininet.dll" ) ]
-		public static extern bool InternetGetConnectedState ( out int flags, int reserved ) ;
+		public static bool InternetGetConnectedState ( out int flags, int reserved ) {
+			flags = 0;
+			return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+		}
 
 		/// <summary>
 		/// Handles calls to user32.SetForegroundWindow
@@ -148,31 +198,17 @@ namespace SharpReader.Util {
 		   WM_SYSCOMMAND   = 0x0112;
 	
 		/// <summary>
-		/// Sets the indent of one row in image widths; only iIndent is applied because the mask
-		/// names LVIF_INDENT alone.
+		/// Sets the indent of one row in image widths (the framework's ListViewItem.IndentCount).
 		/// </summary>
 		public static void SetListViewItemIndent (ListView listView, int itemIndex, int level) {
-			LV_ITEM item = new LV_ITEM();
-
-			item.iItem = itemIndex;
-			item.iIndent = level;
-			item.mask = ListViewItemFlags.LVIF_INDENT;
-
-			// The handle is read first, so the list view's native window is created here if it did
-			// not exist yet.
-			SendMessage(listView.Handle, LVM_SETITEM, 0, ref item);
+			listView.Items[itemIndex].IndentCount = level;
 		}
 
 		/// <summary>
-		/// Returns 0 when the call fails, since iIndent starts at zero and is left unchanged.
+		/// The indent of one row in image widths (the framework's ListViewItem.IndentCount).
 		/// </summary>
 		public static int GetListViewItemIndent (ListView listView, int itemIndex) {
-			LV_ITEM item = new LV_ITEM();
-			item.iItem = itemIndex;
-			item.mask = ListViewItemFlags.LVIF_INDENT;
-
-			SendMessage(listView.Handle, LVM_GETITEM, 0, ref item);
-			return item.iIndent;
+			return listView.Items[itemIndex].IndentCount;
 		}
 	}
 }
