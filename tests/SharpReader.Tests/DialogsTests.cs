@@ -44,7 +44,7 @@ namespace SharpReader.Tests {
 		}
 
 		// Acts on the first dialog of type T that opens, from inside its modal loop.
-		private static void Answer<T>(Action<T> act) where T : Form {
+		private static IDisposable Answer<T>(Action<T> act) where T : Form {
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
 			timer.Tick += delegate {
@@ -57,6 +57,7 @@ namespace SharpReader.Tests {
 				}
 			};
 			timer.Start();
+			return timer;
 		}
 
 		private static void PumpUntil(Func<bool> done) {
@@ -139,20 +140,29 @@ namespace SharpReader.Tests {
 			}
 		}
 
+		// Runs the program's message loop until done, or for a second when done is null.
+		private void RunUntil(Func<bool> done) {
+			DateTime deadline = DateTime.Now.AddSeconds(done == null ? 1 : 20);
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate {
+				if ((done != null && done()) || DateTime.Now > deadline) {
+					timer.Dispose();
+					Application.ExitThread();
+				}
+			};
+			timer.Start();
+			Application.Run(_form);
+		}
+
 		[Test]
 		public void DefaultReaderCheckRegistersAndIsNotAskedAgain() {
 			const string key = @"Software\Classes\feed";
-			RegistryKey existing = Registry.CurrentUser.OpenSubKey(key);
-			Assume.That(existing, Is.Null, "this user already has a feed handler");
+			Assume.That(Registry.CurrentUser.OpenSubKey(key), Is.Null, "this user already has a feed handler");
 			try {
 				_settings.CheckIfDefaultAggregator = true;
-				bool asked = false;
-				Answer<SetAsDefaultAggregatorForm>(dialog => {
-					asked = true;
-					Get<Button>(dialog, "_btYes").PerformClick();
-				});
-				_form.Show();
-				PumpUntil(() => asked && Registry.CurrentUser.OpenSubKey(key + @"\shell\open\command") != null);
+				Answer<SetAsDefaultAggregatorForm>(dialog => Get<Button>(dialog, "_btYes").PerformClick());
+				RunUntil(() => Registry.CurrentUser.OpenSubKey(key + @"\shell\open\command") != null);
 				string command = (string)Registry.CurrentUser.OpenSubKey(key + @"\shell\open\command").GetValue("");
 				Assert.That(command, Does.Contain(Application.ExecutablePath));
 				Assert.That(_settings.CheckIfDefaultAggregator, Is.True);
@@ -160,15 +170,9 @@ namespace SharpReader.Tests {
 				_form.Dispose();
 				OpenForm();
 				_settings.CheckIfDefaultAggregator = true;
-				asked = false;
-				Answer<SetAsDefaultAggregatorForm>(dialog => {
-					asked = true;
-					dialog.Close();
-				});
-				_form.Show();
-				DateTime until = DateTime.Now.AddSeconds(1);
-				while (DateTime.Now < until)
-					Application.DoEvents();
+				bool asked = false;
+				using (Answer<SetAsDefaultAggregatorForm>(dialog => { asked = true; dialog.Close(); }))
+					RunUntil(null);
 				Assert.That(asked, Is.False);
 			} finally {
 				Registry.CurrentUser.DeleteSubKeyTree(key, false);

@@ -240,9 +240,9 @@ namespace SharpReader.UI
 
         private void linkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            // LinkData holds the URL or mailto href given to setLinkLabelLink. Process.Start hands
-            // it to the shell's default handler.
-            System.Diagnostics.Process.Start(e.Link.LinkData.ToString());
+            // LinkData holds the URL or mailto href given to setLinkLabelLink. The shell's opener
+            // hands it to the default handler.
+            SharpReader.Util.ShellOpener.Open(e.Link.LinkData.ToString());
         }
     }
 }

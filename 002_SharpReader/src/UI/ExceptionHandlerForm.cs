@@ -165,7 +165,7 @@ namespace SharpReader.UI {
 				System.Web.HttpUtility.UrlEncode(body).Replace("+", "%20");
 			
 			// Starting a mailto URI hands the draft to the default mail handler.
-			System.Diagnostics.Process.Start(summaryArg);
+			SharpReader.Util.ShellOpener.Open(summaryArg);
 		}
 
 	}

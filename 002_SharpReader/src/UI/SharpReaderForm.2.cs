@@ -354,7 +354,7 @@ namespace SharpReader.UI
                     }
                     else
                     {
-                        Process.Start(url);
+                        ShellOpener.Open(url);
                     }
                 }
             }

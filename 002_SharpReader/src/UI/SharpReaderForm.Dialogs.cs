@@ -77,8 +77,9 @@ namespace SharpReader.UI {
 				key.SetValue("", FeedOpenCommand);
 		}
 
+		// Asks once the program's message loop runs (Application.Run), not whenever a window is shown.
 		private void CheckDefaultAggregator() {
-			if (!_appSettings.CheckIfDefaultAggregator || IsDefaultAggregator())
+			if (!Application.MessageLoop || !_appSettings.CheckIfDefaultAggregator || IsDefaultAggregator())
 				return;
 			using (SetAsDefaultAggregatorForm form = new SetAsDefaultAggregatorForm()) {
 				if (form.ShowDialog(this) == DialogResult.Yes)

@@ -13,7 +13,7 @@ namespace SharpReader.UI {
 	// Reading items: the item list, the browser pane, keys, filter and search.
 	public partial class SharpReaderForm {
 		// The code names no link-cosmos or search service: placeholder hosts.
-		private const string LINK_COSMOS_URL = "http://www.technorati.example/cosmos/search.html?url=";
+		private const string LINK_COSMOS_URL = "http://www.feedreader.example/cosmos?url=";
 		private const string SEARCH_URL = "http://search.feedreader.example/?q=";
 
 		private void listView_SelectedIndexChanged(object sender, EventArgs e) {
@@ -190,7 +190,7 @@ namespace SharpReader.UI {
 		private void miSendAsEmail_Click(object sender, EventArgs e) {
 			RssItem rssItem = getFirstSelectedRssItem();
 			if(rssItem == null) return;
-			Process.Start("mailto:?subject=" + Uri.EscapeDataString(rssItem.TextOnlyTitle) +
+			ShellOpener.Open("mailto:?subject=" + Uri.EscapeDataString(rssItem.TextOnlyTitle) +
 				"&body=" + Uri.EscapeDataString(rssItem.Link));
 		}
 
