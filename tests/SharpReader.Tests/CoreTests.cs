@@ -67,14 +67,23 @@ namespace SharpReader.Tests {
 			ManualResetEvent done = new ManualResetEvent(false);
 			NodeRefreshCompleteDelegate complete = (node, changed) => { if (node == feed) done.Set(); };
 			NodeRefreshExceptionDelegate failed = (node, e) => { if (node == feed) { failure = e; done.Set(); } };
+			ManualResetEvent queued = new ManualResetEvent(false);
+			NodeActionDelegate started = node => { if (node == feed) queued.Set(); };
 			RssFeed.NodeRefreshComplete += complete;
 			RssFeed.NodeRefreshException += failed;
+			RssFeed.NodeRefreshQueued += started;
 			try {
-				feed.RefreshContents();
+				// The feed ignores a refresh until its previous one has wholly ended, a moment after
+				// that one's events; ask again until it is queued.
+				for (int i = 0; i < 100 && !queued.WaitOne(0); i++) {
+					feed.RefreshContents();
+					queued.WaitOne(50);
+				}
 				Assert.IsTrue(done.WaitOne(15000), "refresh of " + feed.Url + " ended");
 			} finally {
 				RssFeed.NodeRefreshComplete -= complete;
 				RssFeed.NodeRefreshException -= failed;
+				RssFeed.NodeRefreshQueued -= started;
 			}
 			return failure;
 		}

@@ -64,6 +64,22 @@ namespace SharpReader.Tests {
 			return done();
 		}
 
+		/// <summary>The feed ignores a refresh until its previous one has wholly ended, a moment
+		/// after that one's events: ask again until it is queued.</summary>
+		private static void RefreshQueued(RssFeed feed, Action refresh) {
+			bool queued = false;
+			NodeActionDelegate started = node => { if (node == feed) queued = true; };
+			RssFeed.NodeRefreshQueued += started;
+			try {
+				for (int i = 0; i < 100 && !queued; i++) {
+					refresh();
+					Pump(() => queued, 50);
+				}
+			} finally {
+				RssFeed.NodeRefreshQueued -= started;
+			}
+		}
+
 		/// <summary>File > Open RSS Feed with "Subscribe" checked.</summary>
 		private RssFeed SubscribeFromDialog(string path) {
 			string url = _server.BaseUrl + path;
@@ -117,14 +133,14 @@ namespace SharpReader.Tests {
 			Assert.IsTrue(Pump(() => List.Items.Count == 2));
 			_itemCount = 3;
 			try {
-				Call("miRefresh_Click", null, EventArgs.Empty);
+				RefreshQueued(feed, () => Call("miRefresh_Click", null, EventArgs.Empty));
 				Assert.IsTrue(Pump(() => List.Items.Count == 3 && node.Text.EndsWith("(3)")), "new item listed and counted");
 
 				// a category shown follows the refresh of one of its feeds a little later
 				Tree.SelectedNode = Tree.Nodes[0];
 				int listed = List.Items.Count;
 				_itemCount = 4;
-				feed.RefreshContents();
+				RefreshQueued(feed, feed.RefreshContents);
 				Assert.IsTrue(Pump(() => List.Items.Count == listed + 1), "category list refreshed");
 			} finally {
 				_itemCount = 2;
