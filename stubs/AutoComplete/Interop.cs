@@ -52,10 +52,12 @@ namespace QuabeTro.Windows.Forms.AutoComplete.Interop
 			AutoCompleteClass previous;
 			if (_Current.TryGetValue(control, out previous)) {
 				control.Enter -= new EventHandler(previous.ControlEnter);
+				control.KeyDown -= new KeyEventHandler(previous.ControlKeyDown);
 				_Current.Remove(control);
 			}
 			_Current.Add(control, this);
 			control.Enter += new EventHandler(ControlEnter);
+			control.KeyDown += new KeyEventHandler(ControlKeyDown);
 			Apply();
 		}
 
@@ -73,6 +75,13 @@ namespace QuabeTro.Windows.Forms.AutoComplete.Interop
 
 		// The strings may have changed since the last visit (a saved text, a new source).
 		private void ControlEnter(object sender, EventArgs e)
+		{
+			Apply();
+		}
+
+		// As the shell's list is read again as the user types: strings added while the control
+		// has the focus are offered from the next keystroke on.
+		private void ControlKeyDown(object sender, KeyEventArgs e)
 		{
 			Apply();
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Data;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using NUnit.Framework;
@@ -77,8 +78,11 @@ namespace SharpReader.Tests
 
 			Assert.AreEqual(AutoCompleteMode.Suggest, _textBox.AutoCompleteMode);
 			Assert.AreEqual(AutoCompleteSource.CustomSource, _textBox.AutoCompleteSource);
+			_textBox.Focus();
 			source.AddString("beta");
-			Assert.AreEqual(new[] { "alpha", "alpine", "beta" }, Offered());
+			// the next keystroke in the box offers it
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_textBox, new object[] { new KeyEventArgs(Keys.B) });
+			Assert.That(_textBox.AutoCompleteCustomSource, Is.EqualTo(new[] { "alpha", "alpine", "beta" }));
 			Assert.AreSame(source, _formManager.GetStringSource(_textBox));
 
 			_formManager.SetEnabled(_textBox, false);

@@ -153,6 +153,7 @@ namespace SharpReader.Tests {
 			};
 			timer.Start();
 			Application.Run(_form);
+			timer.Dispose();
 		}
 
 		[Test]
@@ -180,13 +181,34 @@ namespace SharpReader.Tests {
 		}
 
 		[Test]
+		public void AboutBoxLinksTheAuthorInTheBuildsCopyright() {
+			using (AboutBoxForm about = new AboutBoxForm())
+				Assert.That(Get<LinkLabel>(about, "_llCopyright").Links[0].LinkData, Is.EqualTo("http://www.author.example/weblog/"));
+		}
+
+		[Test, Timeout(60000)]
+		public void ExitInTheErrorDialogEndsTheProgramWhileAnotherDialogIsOpen() {
+			Answer<AboutBoxForm>(about => {
+				Answer<ExceptionHandlerForm>(error => Get<Button>(error, "_btExitApplication").PerformClick());
+				Call("OnThreadException", null, new ThreadExceptionEventArgs(new InvalidOperationException("test")));
+			});
+			_form.Shown += delegate { Click("miAbout_Click"); };
+			RunUntil(() => _form.IsDisposed);
+			Assert.That(_form.IsDisposed, Is.True);
+		}
+
+		[Test]
 		public void LayoutsArrangeListAndPane() {
 			ListView list = Get<ListView>(_form, "_listView");
 			Panel tree = Get<Panel>(_form, "_leftPanel");
+			Splitter vertical = Get<Splitter>(_form, "_verticalSplitter"), horizontal = Get<Splitter>(_form, "_horizontalSplitter");
+			Control pane = Get<Control>(_form, "_webBrowser");
 			Click("miLayoutWidescreen_Click");
 			Assert.That(list.Dock, Is.EqualTo(DockStyle.Left));
+			Assert.That(new[] { horizontal.Width, pane.Width > 0 ? 1 : 0 }, Is.EqualTo(new[] { 4, 1 }), "the splitter keeps its thickness, the pane its room");
 			Click("miLayoutPortrait_Click");
 			Assert.That(new[] { tree.Dock, list.Dock }, Is.EqualTo(new[] { DockStyle.Top, DockStyle.Top }));
+			Assert.That(new[] { vertical.Height, horizontal.Height, pane.Height > 0 ? 1 : 0 }, Is.EqualTo(new[] { 4, 4, 1 }));
 			Click("miLayoutLandscape_Click");
 			Assert.That(new[] { tree.Dock, list.Dock }, Is.EqualTo(new[] { DockStyle.Left, DockStyle.Top }));
 		}

@@ -109,6 +109,12 @@ namespace SharpReader.Tests {
 			Assert.IsTrue(Pump(() => item.IsRead), "marked read after its delay");
 			StringAssert.EndsWith("(2)", node.Text);
 			Assert.AreEqual(4, List.Items[0].ImageIndex);
+
+			// a double click changes the selection, then activates the item: its link stays in the pane
+			Select(1);
+			Call("listView_ItemActivate", null, EventArgs.Empty);
+			Pump(() => false, 500);
+			StringAssert.DoesNotContain(((RssItem)List.Items[1].Tag).Description, (string)Call("GetCurrentItemHtml"));
 		}
 
 		[Test]

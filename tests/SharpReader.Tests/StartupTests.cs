@@ -81,5 +81,42 @@ namespace SharpReader.Tests {
 				Assert.That(form.Size, Is.EqualTo(new Size(700, 500)));
 			});
 		}
+
+		private static T Field<T>(object form, string name) {
+			return (T)typeof(SharpReaderForm).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+		}
+
+		[Test, Timeout(60000)]
+		public void AUrlGivenOnTheCommandLineIsShownReadyToSubscribe() {
+			File.WriteAllText(AppSettings.APP_DATA_PATH.Replace('\\', '/') + "/settings.xml", "<SharpReader><ListenOnPort5335>false</ListenOnPort5335>" +
+				"<CheckIfDefaultAggregator>false</CheckIfDefaultAggregator></SharpReader>");
+			using (CoreTestServer server = new CoreTestServer(context => CoreTestServer.Send(context, Feed))) {
+				string url = server.BaseUrl + "command-line.xml";
+				DateTime deadline = DateTime.Now.AddSeconds(20);
+				Exception failure = null;
+				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+				timer.Interval = 100;
+				timer.Tick += delegate {
+					SharpReaderForm form = null;
+					foreach (Form open in Application.OpenForms)
+						form = open as SharpReaderForm ?? form;
+					if (form == null || (Field<ListView>(form, "_listView").Items.Count < 2 && DateTime.Now < deadline)) return;
+					timer.Dispose();
+					try {
+						Assert.That(Field<TextBox>(form, "_tbRssUrl").Text, Is.EqualTo(url));
+						Assert.That(Field<ListView>(form, "_listView").Items.Count, Is.EqualTo(2));
+						Assert.That(Field<Button>(form, "_btSubscribe").Enabled, Is.True);
+					} catch (Exception e) {
+						failure = e;
+					}
+					MenuItem file = form.Menu.MenuItems[0];
+					file.MenuItems[file.MenuItems.Count - 1].PerformClick();
+				};
+				timer.Start();
+				typeof(SharpReaderApp).GetMethod("Main", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { new[] { url } });
+				if (failure != null)
+					throw failure;
+			}
+		}
 	}
 }

@@ -25,8 +25,9 @@ namespace SharpReader.UI {
 			if (args.Length > 0 && SendToRunningInstance(args[0]))
 				return;
 			SharpReaderForm form = CreateMainForm();
+			// sent once the window has loaded, so that Load's selection of the root does not drop the feed
 			if (args.Length > 0)
-				SendUrl(form.Handle, args[0]);
+				form.Load += delegate { SendUrl(form.Handle, args[0]); };
 			Application.Run(form);
 		}
 

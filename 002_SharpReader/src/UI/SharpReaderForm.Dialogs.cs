@@ -115,13 +115,16 @@ namespace SharpReader.UI {
 		private void DockWithSplitter(Control control, Splitter splitter, DockStyle dock, int share) {
 			if (control.Dock == dock)
 				return;
+			int thickness = Math.Min(splitter.Width, splitter.Height);
 			control.Dock = dock;
 			splitter.Dock = dock;
 			if (dock == DockStyle.Left) {
 				control.Width = ClientSize.Width / share;
+				splitter.Width = thickness;
 				splitter.Cursor = Cursors.VSplit;
 			} else {
 				control.Height = ClientSize.Height / share;
+				splitter.Height = thickness;
 				splitter.Cursor = Cursors.HSplit;
 			}
 		}

@@ -93,6 +93,8 @@ namespace SharpReader.UI {
 			if(lvItem == null) return;
 			ILinkable linkable = lvItem.Tag as ILinkable;
 			if(linkable == null || linkable.Link == null || linkable.Link.Length == 0) return;
+			// the click's selection change must not show the item over its link
+			_tmrShowPage.Stop();
 			if(_appSettings.OpenLinksInExternalBrowser)
 				OpenUrlInSeparateWindow(linkable.Link);
 			else

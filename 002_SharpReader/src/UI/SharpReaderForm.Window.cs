@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
@@ -145,8 +146,27 @@ namespace SharpReader.UI {
 		internal void OnThreadException(object sender, ThreadExceptionEventArgs e) {
 			using (ExceptionHandlerForm form = new ExceptionHandlerForm(e.Exception)) {
 				if (form.ShowDialog(this) == DialogResult.Abort)
-					ExitApplication();
+					ExitAfterDialogs();
 			}
+		}
+
+		// The window ignores Close() while a modal dialog runs: close the dialogs, and exit once
+		// their loops have returned.
+		private void ExitAfterDialogs() {
+			ArrayList dialogs = new ArrayList();
+			foreach (Form open in Application.OpenForms)
+				if (open != this && open.Modal) dialogs.Add(open);
+			foreach (Form dialog in dialogs)
+				dialog.Close();
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate {
+				foreach (Form dialog in dialogs)
+					if (dialog.Modal) return;
+				timer.Dispose();
+				ExitApplication();
+			};
+			timer.Start();
 		}
 
 		private void ShowForm() {
