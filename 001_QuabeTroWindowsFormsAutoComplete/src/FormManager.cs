@@ -37,22 +37,22 @@ namespace QuabeTro.Windows.Forms.AutoComplete
         [Description("Saves the current text in all supported components into the associated string sources.")]
         public void UpdateStringSources()
         {
-            try
+            foreach (IComponentManager manager in this._ComponentManagers.Values)
             {
-                foreach (IComponentManager manager in this._ComponentManagers.Values)
+                try
                 {
                     manager.UpdateStringSource();
                 }
-            }
-            catch (Exception exception)
-            {
-                ProjectData.SetProjectError(exception);
-                Exception exc = exception;
-                if (Common.Switch.TraceError)
+                catch (Exception exception)
                 {
-                    Trace.WriteLine(exc.ToString(), "AutoComplete");
+                    ProjectData.SetProjectError(exception);
+                    Exception exc = exception;
+                    if (Common.Switch.TraceError)
+                    {
+                        Trace.WriteLine(exc.ToString(), "AutoComplete");
+                    }
+                    ProjectData.ClearProjectError();
                 }
-                ProjectData.ClearProjectError();
             }
         }
 
@@ -450,8 +450,8 @@ namespace QuabeTro.Windows.Forms.AutoComplete
                 string name = args.Name.ToLower();
                 if (name.IndexOf("quabetro.windows.forms.autocomplete.design,") >= 0)
                 {
-                    string installDir = Common.GetUserSetting("InstallDir", typeof(FormManager).Assembly.CodeBase);
-                    string name1 = Path.Combine(installDir, "quabetro.windows.forms.autocomplete.design");
+                    string installDir = Common.GetUserSetting("InstallDir", Path.GetDirectoryName(typeof(FormManager).Assembly.Location));
+                    string name1 = Path.Combine(installDir, "quabetro.windows.forms.autocomplete.design.dll");
                     try
                     {
                         outAssembly = Assembly.LoadFrom(name1);

@@ -230,13 +230,17 @@ namespace SharpReader.Tests {
 		}
 
 		[Test]
-		public void CoreBlogSphereListsALinkRepeatedInADescriptionOnce() {
+		public void CoreBlogSphereListsALinkRepeatedInADescriptionOnceAndNothingForARemovedFeed() {
 			RssFeed feed = new RssFeed("links", "http://feed.example/links");
 			Load(feed, Rss(Item("A", "&lt;a href=\"http://x.example/\"&gt;x&lt;/a&gt; &lt;a href=\"http://x.example/\"&gt;again&lt;/a&gt;"),
 				Item("B", "&lt;a href=\"http://x.example/\"&gt;x&lt;/a&gt;")));
 			IList links = BlogSphere.GetNonItemLinks(Find(feed, "TA"), new ArrayList());
 			Assert.AreEqual(1, links.Count);
 			Assert.AreEqual("http://x.example/", ((AHref)links[0]).Link);
+
+			BlogSphere.RemoveFeed(feed);
+			Assert.AreEqual(0, BlogSphere.GetIndenticalItems(Find(feed, "TB"), new ArrayList()).Count);
+			Assert.IsFalse(BlogSphere.HasLinksOrResponses(Find(feed, "TB"), new ArrayList()));
 		}
 
 		[Test]
@@ -407,6 +411,26 @@ namespace SharpReader.Tests {
 			LogWrapper.GetLogger(typeof(CoreTests)).Warn("core test log line");
 			log4net.LogManager.Shutdown();
 			Assert.That(File.ReadAllText(Path.Combine(AppSettings.APP_DATA_PATH, "SharpReader.log")), Does.Contain("core test log line"));
+
+			// The fallback logger's file is opened again after every earlier instance was finalized.
+			string cwd = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sharpreader-log-" + Guid.NewGuid().ToString("N"))).FullName;
+			try {
+				Exception failure = null;
+				foreach (string line in new string[] { "first", "second" }) {
+					Thread logging = new Thread(() => { try { new LogWrapper(typeof(CoreTests)).Info(line); } catch (Exception e) { failure = e; } });
+					logging.Start();
+					logging.Join();
+					GC.Collect();
+					GC.WaitForPendingFinalizers();
+				}
+				Assert.IsNull(failure);
+				Assert.That(File.ReadAllText("SharpReader.log"), Does.Contain("second"));
+			} finally {
+				string dir = Environment.CurrentDirectory;
+				Environment.CurrentDirectory = cwd;
+				Directory.Delete(dir, true);
+			}
 		}
 	}
 }

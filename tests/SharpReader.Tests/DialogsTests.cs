@@ -43,13 +43,13 @@ namespace SharpReader.Tests {
 			Call(handler, null, EventArgs.Empty);
 		}
 
-		// Acts on the first dialog of type T that opens, from inside its modal loop.
-		private static IDisposable Answer<T>(Action<T> act) where T : Form {
+		// Acts on the first dialog of type T (and class name typeName, if given) that opens, from inside its modal loop.
+		private static IDisposable Answer<T>(Action<T> act, string typeName = null) where T : Form {
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
 			timer.Tick += delegate {
 				foreach (Form form in Application.OpenForms) {
-					if (form is T && form.Visible) {
+					if (form is T && form.Visible && (typeName == null || form.GetType().Name == typeName)) {
 						timer.Dispose();
 						act((T)form);
 						return;
@@ -80,13 +80,19 @@ namespace SharpReader.Tests {
 		[Test]
 		public void OptionsApplyFontProxyAndServerAndSaveThem() {
 			Font font = new Font(FontFamily.GenericMonospace, 11);
+			bool warned = false, keptOpen = false;
 			SetOptions(dialog => {
 				Get<FontWrapper>(dialog, "_fontWrapper").Font = font;
 				Get<CheckBox>(dialog, "_cbUseProxy").Checked = true;
 				Get<TextBox>(dialog, "_tbProxyAddress").Text = "proxy.example";
+				Get<TextBox>(dialog, "_tbProxyPort").Text = "99999";
+				Answer<Form>(box => { warned = true; box.Close(); }, "MessageBoxForm");
+				Get<Button>(dialog, "_btnOK").PerformClick();
+				keptOpen = dialog.Visible && dialog.DialogResult == DialogResult.None;
 				Get<TextBox>(dialog, "_tbProxyPort").Text = "3128";
 				Get<CheckBox>(dialog, "_cbListenOnPort5335").Checked = false;
 			});
+			Assert.That(new[] { warned, keptOpen }, Is.EqualTo(new[] { true, true }), "a port past 65535 is refused and the dialog stays");
 			Assert.That(AsyncWebRequest.ProxySettings.Server, Is.EqualTo("proxy.example"));
 			Assert.That(((WebProxy)AsyncWebRequest.ProxySettings.GetWebProxy()).Address.Port, Is.EqualTo(3128));
 			Assert.That(Get<object>(_form, "_subscriptionServer"), Is.Null);

@@ -419,8 +419,8 @@ public class BlogSphere
 			string? url = rssItem.Link;
 			if (url != null && url.Length > 0)
 			{
-				IList identicalItemList = (IList)_identifyingUrl_2_rssItem[url];
-				if (identicalItemList.Count > 1)
+				IList? identicalItemList = (IList)_identifyingUrl_2_rssItem[url];
+				if (identicalItemList?.Count > 1)
 				{
 					foreach (RssItem item in identicalItemList)
 						if (item != rssItem && !excludeItems.Contains(item) && !identicalItems.Contains(item))
@@ -432,8 +432,8 @@ public class BlogSphere
 			string? item_guid_link = GetGuidLink(rssItem);
 			if (item_guid_link != null)
 			{
-				IList identicalItemList = (IList)_identifyingUrl_2_rssItem[item_guid_link];
-				if (identicalItemList.Count > 1)
+				IList? identicalItemList = (IList)_identifyingUrl_2_rssItem[item_guid_link];
+				if (identicalItemList?.Count > 1)
 				{
 					foreach (RssItem item in identicalItemList)
 						if (item != rssItem && !excludeItems.Contains(item) && !identicalItems.Contains(item))
@@ -486,8 +486,8 @@ public class BlogSphere
 			if (url != null && url.Length > 0)
 			{
 				// Check for identical items
-				IList identicalItemList = (IList)_identifyingUrl_2_rssItem[url];
-				if (identicalItemList.Count > 1)
+				IList? identicalItemList = (IList)_identifyingUrl_2_rssItem[url];
+				if (identicalItemList?.Count > 1)
 				{
 					foreach (RssItem item in identicalItemList)
 						if (item != rssItem && !excludeItems.Contains(item)) return true;
@@ -507,8 +507,8 @@ public class BlogSphere
 			if (item_guid_link != null)
 			{
 				// Check for identical items
-				IList identicalItemList = (IList)_identifyingUrl_2_rssItem[item_guid_link];
-				if (identicalItemList.Count > 1)
+				IList? identicalItemList = (IList)_identifyingUrl_2_rssItem[item_guid_link];
+				if (identicalItemList?.Count > 1)
 				{
 					foreach (RssItem item in identicalItemList)
 						if (item != rssItem && !excludeItems.Contains(item)) return true;

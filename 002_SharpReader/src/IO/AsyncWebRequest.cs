@@ -142,18 +142,20 @@ namespace SharpReader.IO {
 		public static Stream GetSync(WebRequest request, ref string lastModified, ref string eTag) {
 			HttpWebResponse resp = (HttpWebResponse)request.GetResponse();
 			MemoryStream ms;
+			string contentEncoding;
 
 			try {
 				ms = CopyStream(resp.GetResponseStream());
 				lastModified = resp.Headers.Get("Last-Modified");
 				eTag = resp.Headers.Get("ETag");
+				contentEncoding = resp.ContentEncoding;
 			} finally {
 				resp.Close();
 			}
 
 			// Decoding runs after the response is closed because the body has been fully copied
-			// into memory first.
-			return DecodeIfNeeded(resp.ContentEncoding, ms);
+			// into memory first, and its encoding read before the close.
+			return DecodeIfNeeded(contentEncoding, ms);
 		}
 
 		#region Public properties
@@ -492,7 +494,7 @@ namespace SharpReader.IO {
 						_logger.Error(String.Format("WEBEXCEPTION.STATUS = {0}", e.Status));
 					} else if (errorResponse.StatusCode == HttpStatusCode.Unauthorized) {
 						// Retrieve credentials, resubmit the request
-						rs.AuthCallback(e.Response.ResponseUri.ToString(), out string userName, out string password);
+						rs.GetAuthenticationCredentials(e.Response.ResponseUri.ToString(), out string userName, out string password);
 						if (userName != null && password != null) {
 							RequestEnd(rs);
 							_logger.Debug("Requeueing " + rs.Request.RequestUri + " with new authentication info");

@@ -11,6 +11,7 @@ namespace SharpReader.Log {
 
 		static private StreamWriter _logWriter = null;
 		static private int _loggerCount = 0;
+		static private readonly object _countLock = new object();
 		private string _typeName;
 
 		/// <summary>
@@ -28,23 +29,29 @@ namespace SharpReader.Log {
 		public LogWrapper(Type type) {
 			_typeName = type.Name;
 			
-			if (_logWriter == null) {
-				// All instances share one file in the current directory, which is recreated on
-				// first use.
-				_logWriter = File.CreateText("SharpReader.log");
-				_logWriter.AutoFlush = true;
+			lock (_countLock) {
+				if (_logWriter == null) {
+					// All instances share one file in the current directory, which is recreated on
+					// first use.
+					_logWriter = File.CreateText("SharpReader.log");
+					_logWriter.AutoFlush = true;
+				}
+				_loggerCount++;
 			}
-			_loggerCount++;
 		}
 
 		/// <summary>
 		/// The shared file is closed only when the last instance is finalized, which happens in no
-		/// fixed order.
+		/// fixed order; the next new instance then opens it again.
 		/// </summary>
 		~LogWrapper() {
-			_loggerCount--;
-			if (_loggerCount == 0)
-				_logWriter.Close();
+			lock (_countLock) {
+				_loggerCount--;
+				if (_loggerCount == 0) {
+					_logWriter.Close();
+					_logWriter = null;
+				}
+			}
 		}
 
 

@@ -507,8 +507,6 @@ namespace SharpReader.Model
 			string eTag, string newUrl) 
 		{
 			_logger.Debug("LoadFeedData(" + Url + ")");
-			ETag = eTag;
-			LastModified = lastModified;
 			if (newUrl != null) 
 			{
 				_logger.Info(Url + " was moved permanently to " + newUrl);
@@ -518,6 +516,9 @@ namespace SharpReader.Model
 				Url = newUrl;
 				NeedsContentSave();
 			}
+			// Stored after the move, since the Url setter clears them.
+			ETag = eTag;
+			LastModified = lastModified;
 
 			try 
 			{
@@ -1236,7 +1237,7 @@ namespace SharpReader.Model
 			
 			private static int UrlScore(Uri uri) 
 			{
-				string url = uri.AbsolutePath.ToLower();
+				string url = uri.PathAndQuery.ToLower();
 
 				if (url.EndsWith("rss.xml")) 
 					return 1;

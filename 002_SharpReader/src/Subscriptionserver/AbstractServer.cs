@@ -35,6 +35,7 @@ namespace SharpReader.Subscriptionserver
 				_listener.Start();
 				Thread t = new Thread(new ThreadStart(HandleRequests));
 				t.IsBackground = true;
+				_listenerThread = t;
 				t.Start();
 			} catch (Exception e) {
 				_logger.Error("Error starting Subscription Server ", e);
@@ -90,7 +91,7 @@ namespace SharpReader.Subscriptionserver
 						break;
 					} else _logger.Error("Error in SubscriptionServer", e);
 				} finally {
-					if (clientSocket != null && clientSocket.Connected ) 
+					if (clientSocket != null) 
 						clientSocket.Close();					
 				}
 			}

@@ -15,6 +15,13 @@ namespace SharpReader.Subscriptionserver {
 		protected override void handleIncomingRequest(string requestStr, Socket socket) {
 			if (requestStr.StartsWith(REQUEST_PREFIX)) {
 				int endPos = requestStr.IndexOf(" ", REQUEST_PREFIX.Length);
+				// A long address comes in more than one chunk: read on to the space that ends it.
+				byte[] more = new byte[1024];
+				int count;
+				while (endPos == -1 && (count = socket.Receive(more)) > 0) {
+					requestStr += System.Text.Encoding.ASCII.GetString(more, 0, count);
+					endPos = requestStr.IndexOf(" ", REQUEST_PREFIX.Length);
+				}
 				int andPos = requestStr.IndexOf("&", REQUEST_PREFIX.Length);
 				if (andPos != -1 && andPos < endPos) endPos = andPos;
 				string url = requestStr.Substring(REQUEST_PREFIX.Length,

@@ -572,6 +572,17 @@ namespace SharpReader.UI
 
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{
+			// A port that is not a number up to 65535 keeps the dialog open, before any value is written.
+			int port;
+			if (_cbUseProxy.Checked && _tbProxyPort.Text.Length > 0
+				&& (!Int32.TryParse(_tbProxyPort.Text, System.Globalization.NumberStyles.None, null, out port) || port > IPEndPoint.MaxPort))
+			{
+				MessageBox.Show(this, "The proxy port must be a number from 0 to " + IPEndPoint.MaxPort + ".", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				_tabControl.SelectedTab = _tpProxy;
+				_tbProxyPort.Focus();
+				return;
+			}
+
 			_appSettings.OpenLinksInExternalBrowser = _cbOpenLinksInExternalBrowser.Checked;
 			_appSettings.CheckIfDefaultAggregator = _cbCheckIfDefaultAggregator.Checked;
 			_appSettings.ListenOnPort5335 = _cbListenOnPort5335.Checked;

@@ -498,7 +498,7 @@ namespace SharpReader.UI
 					"                color:#FFFFFF; background-color:#ff6600;\r\n" +
 					"                text-decoration:none;\r\n" +
 					"                margin:1px;\r\n" +
-					"            }\\r\\n");			
+					"            }\r\n");			
             st.Append("\t\t</style>\r\n");
 
 			// Add Base href (given by RSS or pageUrl)

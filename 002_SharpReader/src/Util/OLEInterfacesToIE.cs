@@ -75,10 +75,7 @@ namespace SharpReader.Util {
 			[In, MarshalAs(UnmanagedType.U4)]uint dwReserved
 			);
 	
-		/// <summary>
-		/// Without PreserveSig a failing HRESULT is thrown as an exception, and the int return is
-		/// the out value.
-		/// </summary>
+		[PreserveSig]
 		int GetClipboardData
 			(
 			[In, MarshalAs(UnmanagedType.U4)]uint dwReserved,
