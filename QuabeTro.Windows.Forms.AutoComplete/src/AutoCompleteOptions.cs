@@ -1,5 +1,4 @@
 using System;
-using Microsoft.VisualBasic;
 
 namespace QuabeTro.Windows.Forms.AutoComplete
 {

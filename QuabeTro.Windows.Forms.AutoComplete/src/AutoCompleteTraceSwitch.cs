@@ -14,15 +14,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 		public static AutoCompleteTraceSwitch Switch {
 			get {
 				if (_Instance == null) {
-					System.Type typ = typeof(AutoCompleteTraceSwitch);
-					System.Threading.Monitor.Enter(typ);
-					try {
+					lock (typeof(AutoCompleteTraceSwitch)) {
 						if (_Instance == null) {
 							_Instance = new AutoCompleteTraceSwitch();
 						}
-					}
-					finally {
-						System.Threading.Monitor.Exit(typ);
 					}
 				}
 				return _Instance;

@@ -1,13 +1,12 @@
 using System;
 using System.Windows.Forms;
 using System.ComponentModel;
-using Microsoft.VisualBasic;
 
 namespace QuabeTro.Windows.Forms.AutoComplete
 {
     public class ComboBoxWrapper : ControlWrapper
     {
-        public ComboBoxWrapper(ComboBox ComboBox) : base(ComboBox)
+        public ComboBoxWrapper(ComboBox comboBox) : base(comboBox)
         {
         }
 

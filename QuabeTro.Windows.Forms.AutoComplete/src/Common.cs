@@ -76,14 +76,11 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
 				ret = defaultValue;
-				ProjectData.ClearProjectError();
 			}
 
 			return ret;
@@ -102,13 +99,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 			}
 		}
 		

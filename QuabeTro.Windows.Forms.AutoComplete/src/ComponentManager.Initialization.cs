@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Microsoft.VisualBasic.CompilerServices;
 
 namespace QuabeTro.Windows.Forms.AutoComplete
 {
@@ -27,13 +26,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 				return true;
 			}
 			catch (Exception ex) {
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 				return false;
 			}
 			finally {

@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Win32;
 
 using QuabeTro.Windows.Forms.AutoComplete.Interop;
@@ -97,33 +95,22 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			RegisterComponentWrapperFactory(new TextBoxWrapper.TextBoxWrapperFactory());
 		}
 
-		public static void RegisterComponentWrapperFactory(IComponentWrapperFactory wrapper) 
+		public static void RegisterComponentWrapperFactory(IComponentWrapperFactory factory) 
 		{
-			if (wrapper == null) {
-				throw new ArgumentNullException("wrapper");
+			if (factory == null) {
+				throw new ArgumentNullException("factory");
 			}
-			if (_ComponentWrapperFactories.Contains(wrapper)) {
+			if (_ComponentWrapperFactories.Contains(factory)) {
 				throw new ArgumentException(Res.GetString("Err_WrapperFactoryAlreadyRegistered"));
 			}
-			_ComponentWrapperFactories.Insert(0, wrapper);
+			_ComponentWrapperFactories.Insert(0, factory);
 		}
 
 		private static IComponentWrapperFactory LookupComponentWrapperFactory(IComponent component, bool designMode)
 		{
-			IEnumerator componentwrapperfactories = default(IEnumerator);
-			
-			try {
-				componentwrapperfactories = _ComponentWrapperFactories.GetEnumerator();
-				while (componentwrapperfactories.MoveNext()) {
-					IComponentWrapperFactory factory = (IComponentWrapperFactory)componentwrapperfactories.Current;
-					if (factory.CanWrapComponent(component, designMode)) {
-						return factory;
-					}
-				}
-			}
-			finally {
-				if (componentwrapperfactories is IDisposable) {
-					((IDisposable)componentwrapperfactories).Dispose();
+			foreach (IComponentWrapperFactory factory in _ComponentWrapperFactories) {
+				if (factory.CanWrapComponent(component, designMode)) {
+					return factory;
 				}
 			}
 			return null;
@@ -142,15 +129,15 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			
 			IComponentWrapperFactory factory = LookupComponentWrapperFactory(component, owner.DesignMode);
 			if (factory == null) {
-				throw new ArgumentException(Res.GetString("Err_NoComponentWrapperFactory", (component).GetType().FullName));
+				throw new ArgumentException(Res.GetString("Err_NoComponentWrapperFactory", component.GetType().FullName));
 			}
 			
 			IComponentWrapper wrapper = factory.WrapComponent(component, owner.DesignMode);
 			if (wrapper == null) {
-				throw new InvalidOperationException(Res.GetString("Err_ComponentWrapperFactoryReturnedNull", factory.GetType().FullName, (component).GetType().FullName));
+				throw new InvalidOperationException(Res.GetString("Err_ComponentWrapperFactoryReturnedNull", factory.GetType().FullName, component.GetType().FullName));
 			}
 			
-			return new ComponentManager(owner, wrapper, RuntimeHelpers.GetObjectValue(stringSource), @namespace, options, enabled);
+			return new ComponentManager(owner, wrapper, stringSource, @namespace, options, enabled);
 		}
 
 		private ComponentManager(FormManager owner, IComponentWrapper wrapper, object stringSource, string @namespace, AutoCompleteOptions options, bool enabled)
@@ -169,7 +156,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			_Wrapper.EditControlHandleCreated += new EventHandler(OnWrappedEditControlHandleRecreated);
 			_Wrapper.ComponentValidated += new EventHandler(OnWrappedComponentValidated);
 			
-			_StringSource = RuntimeHelpers.GetObjectValue(stringSource);
+			_StringSource = stringSource;
 
 			_Namespace = @namespace;
 			if (_Namespace == null)
@@ -195,13 +182,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 			}
 
 			this._IsDisposed = true;
@@ -246,7 +230,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 
 		object IComponentManager.StringSource {
 			get {
-				if (_StringSource == (object)EmptyStringSource.Instance) 
+				if (_StringSource == EmptyStringSource.Instance) 
 					return null;
 				return _StringSource;
 			}
@@ -258,7 +242,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 				}
 
 				if (DesignTime || !_Owner.EndInitCalled) {
-					_StringSource = RuntimeHelpers.GetObjectValue(value);
+					_StringSource = value;
 					RecreateRegistryStringSource();
 					return;
 				}
@@ -274,13 +258,13 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 						throw new InvalidCastException(Res.GetString("Err_NoRTIStringSource"));
 					}
 
-					_StringSource = RuntimeHelpers.GetObjectValue(value);
+					_StringSource = value;
 					((StringSourceACListAdapter)_AutoCompleteList).Reset((IStringSource)_StringSource);
 				}
 				else {
 					ReleaseAutoCompleteList();
 					
-					_StringSource = RuntimeHelpers.GetObjectValue(value);
+					_StringSource = value;
 					EnsureAutoCompleteObjectInitialized();
 				}
 			}
@@ -390,16 +374,13 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 				IStringSource stringsource = (IStringSource)((IComponentManager)this).StringSource;
 				stringsource.AddString(GetControlText(_Wrapper));
 				stringsource.Save();
-				stringsource = null;
 			}
 			catch (Exception ex) {
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				throw exception;
+				throw ex;
 			}
 		}
 
@@ -415,7 +396,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			if (!(extendee is System.ComponentModel.IComponent)) {
 				return false;
 			}
-			return !(LookupComponentWrapperFactory((System.ComponentModel.IComponent)extendee, designMode) == null);
+			return LookupComponentWrapperFactory((System.ComponentModel.IComponent)extendee, designMode) != null;
 		}
 
 		// Properties
@@ -427,7 +408,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 		/// otherwise, <b>false</b>.</returns>
 		private bool Runtime {
 			get {
-				return (!(_Owner.DesignMode));
+				return !_Owner.DesignMode;
 			}
 		}
 
@@ -467,7 +448,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			if (_AutoCompleteObject == null) {
 				return CreateAutoCompleteObject();
 			}
-			return !(this._AutoCompleteObject == null);
+			return this._AutoCompleteObject != null;
 		}
 
 		/// <summary>
@@ -513,16 +494,13 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 				if (Common.Switch.TraceVerbose) {
 					Trace.WriteLine(this.GetType().FullName + ".CreateAutoCompleteObject: Object created", Common.TraceCategory);
 				}
-				return (!(this._AutoCompleteObject == null));
+				return this._AutoCompleteObject != null;
 			}
 			catch (Exception ex) {
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 				return false;
 			}
 		}
@@ -545,16 +523,13 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 					Trace.WriteLine(this.GetType().Name + ".CreateAutoCompleteList: Unsupported string source " + ((IComponentManager)this).StringSource.GetType().FullName, Common.TraceCategory);
 				}
 				
-				return (!(_AutoCompleteList == null));
+				return _AutoCompleteList != null;
 			}
 			catch (Exception ex) {
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 				return false;
 			}
 		}
@@ -572,7 +547,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 		{
 			if (_AutoCompleteList != null && !(_AutoCompleteList is StringSourceACListAdapter) && System.Runtime.InteropServices.Marshal.IsComObject(_AutoCompleteList))
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(RuntimeHelpers.GetObjectValue(_AutoCompleteList));
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(_AutoCompleteList);
 			}
 
 			_AutoCompleteList = null;
@@ -588,13 +563,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 			}
 		}
 
@@ -607,13 +579,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 			}
 		}
 		
@@ -641,13 +610,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 			}
 		}
 	}

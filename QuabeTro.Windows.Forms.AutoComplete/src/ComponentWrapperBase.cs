@@ -73,7 +73,6 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 
 		// Properties
 
-		[AccessedThroughProperty("_Component")]
 		private System.ComponentModel.IComponent __Component;
 		private System.ComponentModel.IComponent _Component {
 			get {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
-using Microsoft.VisualBasic.CompilerServices;
 
 namespace QuabeTro.Windows.Forms.AutoComplete
 {
@@ -84,13 +83,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 			}
 		}
 		
@@ -101,13 +97,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 			}
 		}
 		
@@ -118,13 +111,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				if (Common.Switch.TraceError)
 				{
-					Trace.WriteLine(exception.ToString(), Common.TraceCategory);
+					Trace.WriteLine(ex.ToString(), Common.TraceCategory);
 				}
-				ProjectData.ClearProjectError();
 			}
 		}
 		

@@ -1,12 +1,10 @@
 using Microsoft.Win32;
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Data;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace QuabeTro.Windows.Forms.AutoComplete
@@ -29,11 +27,8 @@ namespace QuabeTro.Windows.Forms.AutoComplete
                 }
                 catch (Exception exception)
                 {
-                    ProjectData.SetProjectError(exception);
-                    Exception exception1 = exception;
-                    Trace.WriteLine(exception1.ToString());
+                    Trace.WriteLine(exception.ToString());
                     count = 0;
-                    ProjectData.ClearProjectError();
                 }
                 return count;
             }
@@ -47,7 +42,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             }
         }
 
-        public DataStringSource(object dataSource) : this(RuntimeHelpers.GetObjectValue(dataSource), null)
+        public DataStringSource(object dataSource) : this(dataSource, null)
         {
         }
 
@@ -61,13 +56,13 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             {
                 dataMember = "";
             }
-            this.SetupDataSource(RuntimeHelpers.GetObjectValue(dataSource), dataMember);
+            this.SetupDataSource(dataSource, dataMember);
         }
 
         private void SetupDataSource(object dataSource, string dataMember)
         {
             this._DataMemberName = dataMember;
-            this._List = this.ExtractList(RuntimeHelpers.GetObjectValue(dataSource), ref this._DataMemberName);
+            this._List = this.ExtractList(dataSource, ref this._DataMemberName);
             if (this._List == null)
             {
                 throw new ArgumentException(Res.GetString("Err_InvalidDataSource"));
@@ -85,12 +80,12 @@ namespace QuabeTro.Windows.Forms.AutoComplete
                 int dot = dataMember.LastIndexOf('.');
                 if (dot > 0)
                 {
-                    cm = (CurrencyManager)((ContainerControl)tempForm).BindingContext[RuntimeHelpers.GetObjectValue(dataSource), dataMember.Substring(0, dot)];
+                    cm = (CurrencyManager)tempForm.BindingContext[dataSource, dataMember.Substring(0, dot)];
                     dataMember = dataMember.Substring(dot + 1);
                 }
                 else
                 {
-                    cm = (CurrencyManager)((ContainerControl)tempForm).BindingContext[RuntimeHelpers.GetObjectValue(dataSource)];
+                    cm = (CurrencyManager)tempForm.BindingContext[dataSource];
                 }
                 l = cm.List;
             }
@@ -133,9 +128,6 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             {
                 props = TypeDescriptor.GetProperties(list);
             }
-            foreach (PropertyDescriptor prop in props)
-            {
-            }
             return props;
         }
 
@@ -153,13 +145,13 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             PropertyDescriptorCollection props;
             if (this._List is ITypedList)
             {
-                o = RuntimeHelpers.GetObjectValue(this._List);
+                o = this._List;
                 props = ((ITypedList)this._List).GetItemProperties(null);
             }
             else if (this._List.Count > 0)
             {
-                o = RuntimeHelpers.GetObjectValue(this._List[0]);
-                props = TypeDescriptor.GetProperties(RuntimeHelpers.GetObjectValue(o));
+                o = this._List[0];
+                props = TypeDescriptor.GetProperties(o);
             }
             else
             {
@@ -183,10 +175,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
                 try
                 {
                     this.EnsureDataMemberInitialized();
-                    object value = RuntimeHelpers.GetObjectValue(this._List[index]);
+                    object value = this._List[index];
                     if (this._DataMemberProperty != null)
                     {
-                        value = RuntimeHelpers.GetObjectValue(this._DataMemberProperty.GetValue(RuntimeHelpers.GetObjectValue(value)));
+                        value = this._DataMemberProperty.GetValue(value);
                     }
                     if (value == null)
                     {
@@ -199,11 +191,8 @@ namespace QuabeTro.Windows.Forms.AutoComplete
                 }
                 catch (Exception exception)
                 {
-                    ProjectData.SetProjectError(exception);
-                    Exception exception1 = exception;
-                    Trace.WriteLine(exception1.ToString());
+                    Trace.WriteLine(exception.ToString());
                     item = "";
-                    ProjectData.ClearProjectError();
                 }
                 return item;
             }

@@ -1,7 +1,5 @@
-using QuabeTro.Windows.Forms.AutoComplete;
 using Microsoft.Win32;
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -11,17 +9,16 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace QuabeTro.Windows.Forms.AutoComplete
 {
-    [ProvideProperty("Namespace", typeof(IComponent)), ProvideProperty("Options", typeof(IComponent)), ProvideProperty("Enabled", typeof(IComponent)), ToolboxBitmap(typeof(FormManager), "FormManagerBitmap.bmp"), ToolboxItem(true), Designer("QuabeTro.Windows.Forms.AutoComplete.Design.FormManagerDesigner, QuabeTro.Windows.Forms.AutoComplete.Design, Version=1.0.7.0, Culture=neutral, PublicKeyToken=351c1e2b8552ee8a"), ProvideProperty("StringSource", typeof(IComponent))]
+    [ProvideProperty("Namespace", typeof(IComponent)), ProvideProperty("Options", typeof(IComponent)), ProvideProperty("Enabled", typeof(IComponent)), ToolboxBitmap(typeof(FormManager), "FormManagerBitmap.bmp"), ToolboxItem(true), Designer("QuabeTro.Windows.Forms.AutoComplete.Design.FormManagerDesigner, " + Common.DesignerAssemblyName), ProvideProperty("StringSource", typeof(IComponent))]
     public sealed class FormManager : Component, IExtenderProvider, ISupportInitialize, IFormManagerService
     {
         private Hashtable _ComponentManagers;
 
-        [Category("AutoComplete"), Description("Gets or sets an indication whether the text of the supported component should be saved automatically to the associated string source in response to the Validated event."), DefaultValue(true)]
+        [Category(Common.DesignerCategory), Description("Gets or sets an indication whether the text of the supported component should be saved automatically to the associated string source in response to the Validated event."), DefaultValue(DefaultAutoSaveStrings)]
         public bool AutoSaveStrings
         {
             get
@@ -45,13 +42,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
                 }
                 catch (Exception exception)
                 {
-                    ProjectData.SetProjectError(exception);
-                    Exception exc = exception;
                     if (Common.Switch.TraceError)
                     {
-                        Trace.WriteLine(exc.ToString(), "AutoComplete");
+                        Trace.WriteLine(exception.ToString(), Common.TraceCategory);
                     }
-                    ProjectData.ClearProjectError();
                 }
             }
         }
@@ -71,7 +65,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             manager.UpdateStringSource();
         }
 
-        [Description("Sets or returns a flag indicating whether the component should be AutoComplete-enabled."), EditorBrowsable(EditorBrowsableState.Always), Category("AutoComplete"), DefaultValue(true)]
+        [Description("Sets or returns a flag indicating whether the component should be AutoComplete-enabled."), EditorBrowsable(EditorBrowsableState.Always), Category(Common.DesignerCategory), DefaultValue(DefaultEnabled)]
         public bool GetEnabled(IComponent ctl)
         {
             IComponentManager manager = this.EnsureComponentManagerDesignOnly(ctl);
@@ -89,16 +83,15 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             manager.Enabled = value;
         }
 
-        [Description("Sets or returns the various AutoComplete options in effect for this component."), Category("AutoComplete"), EditorBrowsable(EditorBrowsableState.Always), Editor("QuabeTro.Windows.Forms.AutoComplete.Design.OptionsEditor, QuabeTro.Windows.Forms.AutoComplete.Design, Version=1.0.7.0, Culture=neutral, PublicKeyToken=351c1e2b8552ee8a", typeof(System.Drawing.Design.UITypeEditor))]
+        [Description("Sets or returns the various AutoComplete options in effect for this component."), Category(Common.DesignerCategory), EditorBrowsable(EditorBrowsableState.Always), Editor("QuabeTro.Windows.Forms.AutoComplete.Design.OptionsEditor, " + Common.DesignerAssemblyName, typeof(System.Drawing.Design.UITypeEditor))]
         public AutoCompleteOptions GetOptions(IComponent ctl)
         {
-            AutoCompleteOptions options = default(AutoCompleteOptions);
             IComponentManager manager = this.EnsureComponentManagerDesignOnly(ctl);
             if (manager != null)
             {
                 return manager.Options;
             }
-            return options;
+            return default(AutoCompleteOptions);
         }
 
         private bool ShouldSerializeOptions(IComponent ctl)
@@ -108,7 +101,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             {
                 return false;
             }
-            return (manager.Options != (AutoCompleteOptions.AutoSuggest | AutoCompleteOptions.UpDownKeyDropsList));
+            return (manager.Options != DefaultOptions);
         }
 
         private void ResetOptions(IComponent ctl)
@@ -116,7 +109,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             IComponentManager manager = this.GetComponentManager(ctl);
             if (manager != null)
             {
-                manager.Options = AutoCompleteOptions.AutoSuggest | AutoCompleteOptions.UpDownKeyDropsList;
+                manager.Options = DefaultOptions;
             }
         }
 
@@ -127,7 +120,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             manager.Options = value;
         }
 
-        [Description("Sets or returns the source of AutoComplete strings for the component."), EditorBrowsable(EditorBrowsableState.Always), Category("AutoComplete"), Editor("QuabeTro.Windows.Forms.AutoComplete.Design.StringSourceEditor, QuabeTro.Windows.Forms.AutoComplete.Design, Version=1.0.7.0, Culture=neutral, PublicKeyToken=351c1e2b8552ee8a", typeof(System.Drawing.Design.UITypeEditor))]
+        [Description("Sets or returns the source of AutoComplete strings for the component."), EditorBrowsable(EditorBrowsableState.Always), Category(Common.DesignerCategory), Editor("QuabeTro.Windows.Forms.AutoComplete.Design.StringSourceEditor, " + Common.DesignerAssemblyName, typeof(System.Drawing.Design.UITypeEditor))]
         public object GetStringSource(IComponent ctl)
         {
             IComponentManager manager = this.EnsureComponentManagerDesignOnly(ctl);
@@ -168,9 +161,8 @@ namespace QuabeTro.Windows.Forms.AutoComplete
         [Browsable(true), EditorBrowsable(EditorBrowsableState.Always)]
         public object SetStringSource(IComponent ctl, object value)
         {
-            this.SetStringSource(ctl, RuntimeHelpers.GetObjectValue(value), null);
-            object setStringSource = null;
-            return setStringSource;
+            this.SetStringSource(ctl, value, null);
+            return null;
         }
 
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Always)]
@@ -179,11 +171,11 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             IComponentManager manager = this.EnsureComponentManager(component);
             if ((dataSource is IStringSource) || (dataSource is ISystemStringSource))
             {
-                manager.StringSource = RuntimeHelpers.GetObjectValue(dataSource);
+                manager.StringSource = dataSource;
             }
             else
             {
-                manager.StringSource = new DataStringSource(RuntimeHelpers.GetObjectValue(dataSource), dataMember);
+                manager.StringSource = new DataStringSource(dataSource, dataMember);
                 if (manager is ComponentManager)
                 {
                     ((ComponentManager)manager).SetNamespace(dataMember);
@@ -191,16 +183,15 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             }
         }
 
-        [Description("The qualifier used to store user-entered strings. All components with equal Namespace value share the same set of strings."), EditorBrowsable(EditorBrowsableState.Advanced), Category("AutoComplete")]
+        [Description("The qualifier used to store user-entered strings. All components with equal Namespace value share the same set of strings."), EditorBrowsable(EditorBrowsableState.Advanced), Category(Common.DesignerCategory)]
         public string GetNamespace(IComponent ctl)
         {
-            string ns = null;
             IComponentManager manager = this.EnsureComponentManagerDesignOnly(ctl);
             if (manager != null)
             {
                 return manager.Namespace;
             }
-            return ns;
+            return null;
         }
 
         private void ResetNamespace(IComponent ctl)
@@ -226,7 +217,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 
         IComponentManager IFormManagerService.LookupComponentManager(object component)
         {
-            if (!((IExtenderProvider)this).CanExtend(RuntimeHelpers.GetObjectValue(component)))
+            if (!((IExtenderProvider)this).CanExtend(component))
             {
                 return null;
             }
@@ -297,7 +288,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 
         bool IExtenderProvider.CanExtend(object extendee)
         {
-            return ComponentManager.CanExtend(RuntimeHelpers.GetObjectValue(extendee), this.DesignMode);
+            return ComponentManager.CanExtend(extendee, this.DesignMode);
         }
 
         private IComponentManager EnsureComponentManager(IComponent component)
@@ -328,7 +319,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             {
                 ns = component.Site.Name;
             }
-            manager = ComponentManager.Create(this, component, new RegistryStringSource(ns), ns, AutoCompleteOptions.AutoSuggest | AutoCompleteOptions.UpDownKeyDropsList, true);
+            manager = ComponentManager.Create(this, component, new RegistryStringSource(ns), ns, DefaultOptions, DefaultEnabled);
             this._ComponentManagers.Add(component, manager);
             return manager;
         }
@@ -350,13 +341,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             }
             catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception);
-                Exception exception1 = exception;
                 if (Common.Switch.TraceError)
                 {
-                    Trace.WriteLine(exception1.ToString(), "AutoComplete");
+                    Trace.WriteLine(exception.ToString(), Common.TraceCategory);
                 }
-                ProjectData.ClearProjectError();
             }
         }
 
@@ -385,7 +373,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
         public FormManager(IContainer container)
         {
             this._ComponentManagers = new Hashtable();
-            this._AutoSaveStrings = true;
+            this._AutoSaveStrings = DefaultAutoSaveStrings;
             _Instances.Add(this);
             if (container != null)
             {
@@ -393,7 +381,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             }
             if (Common.Switch.TraceVerbose)
             {
-                Trace.WriteLine(this.GetType().Name + "..ctor", "AutoComplete");
+                Trace.WriteLine(this.GetType().Name + "..ctor", Common.TraceCategory);
             }
         }
 
@@ -432,13 +420,10 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             }
             catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception);
-                Exception exc = exception;
                 if (Common.Switch.TraceError)
                 {
-                    Trace.WriteLine(exc.ToString(), "AutoComplete");
+                    Trace.WriteLine(exception.ToString(), Common.TraceCategory);
                 }
-                ProjectData.ClearProjectError();
             }
         }
 
@@ -448,23 +433,20 @@ namespace QuabeTro.Windows.Forms.AutoComplete
             try
             {
                 string name = args.Name.ToLower();
-                if (name.IndexOf("quabetro.windows.forms.autocomplete.design,") >= 0)
+                if (name.IndexOf(Common.DesignAssemblyPartialNameLowerCase + ",") >= 0)
                 {
                     string installDir = Common.GetUserSetting("InstallDir", Path.GetDirectoryName(typeof(FormManager).Assembly.Location));
-                    string name1 = Path.Combine(installDir, "quabetro.windows.forms.autocomplete.design.dll");
+                    string designAssemblyPath = Path.Combine(installDir, Common.DesignAssemblyPartialNameLowerCase + ".dll");
                     try
                     {
-                        outAssembly = Assembly.LoadFrom(name1);
+                        outAssembly = Assembly.LoadFrom(designAssemblyPath);
                     }
                     catch (Exception exception)
                     {
-                        ProjectData.SetProjectError(exception);
-                        Exception exc = exception;
                         if (Common.Switch.TraceError)
                         {
-                            Trace.WriteLine(exc.ToString(), "AutoComplete");
+                            Trace.WriteLine(exception.ToString(), Common.TraceCategory);
                         }
-                        ProjectData.ClearProjectError();
                     }
                     if (outAssembly != null)
                     {
@@ -484,15 +466,12 @@ namespace QuabeTro.Windows.Forms.AutoComplete
                 }
                 return null;
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception1);
-                Exception exc1 = exception1;
                 if (Common.Switch.TraceError)
                 {
-                    Trace.WriteLine(exc1.ToString(), "AutoComplete");
+                    Trace.WriteLine(exception.ToString(), Common.TraceCategory);
                 }
-                ProjectData.ClearProjectError();
             }
             return outAssembly;
         }
@@ -528,7 +507,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
                 int i = 0;
                 foreach (WeakReference wr in this._List)
                 {
-                    if ((wr.Target != null) && (wr.Target == (object)fm))
+                    if ((wr.Target != null) && (wr.Target == fm))
                     {
                         return i;
                     }
@@ -560,7 +539,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
                 {
                     if (wr.Target != null)
                     {
-                        l.Add(RuntimeHelpers.GetObjectValue(wr.Target));
+                        l.Add(wr.Target);
                     }
                 }
                 return l.GetEnumerator();

@@ -26,9 +26,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 
 			System.Text.StringBuilder builder = new System.Text.StringBuilder();
 
-			int i;
-			int loopTo = source.Count - 1;
-			for (i = 0; i <= loopTo; i++) {
+			for (int i = 0; i < source.Count; i++) {
 				if (i > 0) {
 					builder.Append("\r\n");
 				}

@@ -6,7 +6,7 @@ namespace QuabeTro.Windows.Forms.AutoComplete
 {
     public class TextBoxWrapper : ControlWrapper
     {
-        public TextBoxWrapper(TextBox TextBox) : base(TextBox)
+        public TextBoxWrapper(TextBox textBox) : base(textBox)
         {
         }
 
