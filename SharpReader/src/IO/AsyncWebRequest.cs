@@ -121,8 +121,7 @@ namespace SharpReader.IO {
 
 		private static MemoryStream CopyStream(Stream stream) {
 			// Copy the stream to a MemoryStream ...
-			MemoryStream msDst;
-			msDst = new MemoryStream();
+			MemoryStream msDst = new MemoryStream();
 
 			byte[] b = new byte[4096];
 			int cnt;
@@ -395,7 +394,7 @@ namespace SharpReader.IO {
 
 						try {
 							_logger.Debug("calling BeginGetResponse for " + rs.Request.RequestUri);
-							IAsyncResult asyncResult = rs.Request.BeginGetResponse(new AsyncCallback(RespCallback), rs);
+							rs.Request.BeginGetResponse(new AsyncCallback(RespCallback), rs);
 						} catch (Exception e) {
 							RequestException(rs, e);
 						}
