@@ -43,7 +43,6 @@ namespace SharpReader.Util {
 		private void ThreadProc() {
 			WorkerTaskListElem task;
 			while (true) {
-				task = null;
 				// The thread object itself is the lock and the signal target, shared with
 				// AddWorkerTask.
 				lock (_workerThread) {
