@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace SharpReader.Subscriptionserver {
 	/// <summary>
-	/// Returns the address of the page shown at this moment.
+	/// Returns the HTML of the page shown at this moment.
 	/// </summary>
 	public delegate string GetCurrentPageDelegate();
 
