@@ -208,10 +208,9 @@ namespace SharpReader.Rssreader
 				// it.
 				xmlBase = new Uri(_baseUrl);
 			}
-			catch (Exception failure)
+			catch (Exception)
 			{
 				// Either _baseUrl is null or a relative URL
-				failure = null;
 			}
 			xmlBase = UpdateXmlBase(xmlBase);
 
@@ -1182,9 +1181,8 @@ namespace SharpReader.Rssreader
 							// int range. The count is then left as it was.
 							item.NumberOfComments = Int32.Parse(commentsStr);
 						}
-						catch (Exception failure)
+						catch (Exception)
 						{
-							failure = null;
 							_logger.Error("Unable to convert slash:comments '" 
 								+ commentsStr + "' to an int");
 						}
