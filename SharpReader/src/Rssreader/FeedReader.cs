@@ -611,10 +611,10 @@ namespace SharpReader.Rssreader
 				}
 			}
 
-			object tagName2 = _xmlReader.LocalName;
-			if (tagName2 != _feedNameTable.InternSkipHours)
+			object endTagName = _xmlReader.LocalName;
+			if (endTagName != _feedNameTable.InternSkipHours)
 				_logger.Error("Tag name was supposed to be 'skipHours', but is '" 
-					+ tagName2 + "'\n");
+					+ endTagName + "'\n");
 
 			if (_xmlReader.NodeType == XmlNodeType.EndElement)
 				_xmlReader.Read(); // step over </skipHours>
@@ -685,10 +685,10 @@ namespace SharpReader.Rssreader
 				}
 			}
 
-			object tagName2 = _xmlReader.LocalName;
-			if (tagName2 != _feedNameTable.InternSkipDays)
+			object endTagName = _xmlReader.LocalName;
+			if (endTagName != _feedNameTable.InternSkipDays)
 				_logger.Error("Tag name was supposed to be 'skipDays', but is '" 
-					+ tagName2 + "'\n");
+					+ endTagName + "'\n");
 
 			if (_xmlReader.NodeType == XmlNodeType.EndElement)
 				_xmlReader.Read(); // step over </skipDays>
