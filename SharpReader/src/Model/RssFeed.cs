@@ -561,12 +561,12 @@ namespace SharpReader.Model
 
 							// try to find rss feed from the url
 							string html = Encoding.UTF8.GetString(dataBuffer, 0, dataLength);
-							string newUrl2 = null;
+							string foundUrl = null;
 							feedContents = null;
-							if (FindRssFeedUrl(html, ref newUrl2, ref feedContents, 
+							if (FindRssFeedUrl(html, ref foundUrl, ref feedContents, 
 								ref eTag, ref lastModified))
 							{
-								Url = newUrl2;
+								Url = foundUrl;
 							}
 							else
 								throw;
@@ -604,9 +604,9 @@ namespace SharpReader.Model
 					// Whatever the reader parsed before failing is still merged, so items before a
 					// broken spot are kept. The exception is then rethrown and becomes an error
 					// item.
-					RssFeedContents feedContents2 = feedReader.FeedContents;
-					if (feedContents2 != null && feedContents2.Items.Count > 0
-						&& MergeContents(feedContents2)) 
+					RssFeedContents partialContents = feedReader.FeedContents;
+					if (partialContents != null && partialContents.Items.Count > 0
+						&& MergeContents(partialContents)) 
 					{
 						AutoPurge();
 					}
@@ -1105,12 +1105,12 @@ namespace SharpReader.Model
 			{
 				// try to find the file with .xml ending
 				string longFileName = GetLongFeedSaveFileName();
-				string filePath2 = cacheDirectory + longFileName;
-				if (File.Exists(filePath2)) 
+				string longFilePath = cacheDirectory + longFileName;
+				if (File.Exists(longFilePath)) 
 				{
 					// file found with filename length <= MAX_FILE_LENGTH - move file
 					_logger.Info("Renaming file '" + longFileName + "' to '" + fileName + "'.");
-					File.Move(filePath2, filePath);
+					File.Move(longFilePath, filePath);
 				}
 				else 
 				{
