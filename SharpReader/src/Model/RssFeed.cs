@@ -837,7 +837,7 @@ namespace SharpReader.Model
 			ArrayList myNewContentsList = new ArrayList(newContents.Items);
 			// This list is consumed as matches are found, so two old items never claim the same
 			// new item.
-			ArrayList oldContentsList = new ArrayList(newContents.Items);
+			ArrayList unmatchedNewItems = new ArrayList(newContents.Items);
 
 			int matchedCount = 0;
 			foreach (RssItem item in Contents.Items)
@@ -850,13 +850,13 @@ namespace SharpReader.Model
 				else
 				{
 					// find match from new content
-					RssItem matchingItem = FindMatchingItem(item, oldContentsList);
+					RssItem matchingItem = FindMatchingItem(item, unmatchedNewItems);
 					if (matchingItem != null) 
 					{
 						matchedCount++;
 						
 						// remove this item from the comparison list
-						oldContentsList.Remove(matchingItem);
+						unmatchedNewItems.Remove(matchingItem);
 
 						// If the contents have been updated, set the refreshed time
 						if (item.UpdateContents(matchingItem)) 
