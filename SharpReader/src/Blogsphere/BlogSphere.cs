@@ -9,7 +9,7 @@ using SharpReader.Log;
 
 public class BlogSphere
 {
-	private static readonly log4net.ILog _logger = LogWrapper.GetLogger(MethodBase.GetCurrentMethod().DeclaringType!);
+	private static readonly log4net.ILog _logger = LogWrapper.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 	private static Hashtable _rssItem_2_ahrefsInDescription = [];
 	private static Hashtable _identifyingUrl_2_rssItem = [];
@@ -49,7 +49,7 @@ public class BlogSphere
 		{
 			// RemoveItem also removes each item's comment feed, so this recurses through comment
 			// feeds.
-			foreach (RssItem item in feed.Contents!.Items)
+			foreach (RssItem item in feed.Contents.Items)
 				RemoveItem(item);
 		}
 	}
@@ -62,7 +62,7 @@ public class BlogSphere
 	{
 		if (aKey == null) return;
 
-		IList? values = (IList)aHashtable[aKey];
+		IList values = (IList)aHashtable[aKey];
 		if (values != null)
 		{
 			values.Remove(aValue);
@@ -75,7 +75,7 @@ public class BlogSphere
 	{
 		lock (typeof(BlogSphere))
 		{
-			IList? ahrefsInDescription = (IList)_rssItem_2_ahrefsInDescription[rssItem];
+			IList ahrefsInDescription = (IList)_rssItem_2_ahrefsInDescription[rssItem];
 			if (ahrefsInDescription != null)
 			{
 				_rssItem_2_ahrefsInDescription.Remove(rssItem);
@@ -89,7 +89,7 @@ public class BlogSphere
 			}
 
 			if (rssItem.CommentFeedContents != null)
-				RemoveFeed(rssItem.CommentFeedContents.Feed!);
+				RemoveFeed(rssItem.CommentFeedContents.Feed);
 		}
 	}
 
@@ -97,12 +97,12 @@ public class BlogSphere
 	{
 		lock (typeof(BlogSphere))
 		{
-			foreach (RssItem item in feed.Contents!.Items)
+			foreach (RssItem item in feed.Contents.Items)
 				AddItem(item);
 		}
 	}
 
-	static string? GetGuidLink(RssItem item)
+	static string GetGuidLink(RssItem item)
 	{
 		// The guid counts as a second identifying URL only when it is a permalink that differs
 		// from Link. This keeps an item from being keyed twice under the same URL.
@@ -130,7 +130,7 @@ public class BlogSphere
 	/// Null keys and values are ignored, and a value already in the list is not added again, so
 	/// each list holds an item at most once.
 	/// </summary>
-	private static void AddKeyAndValueToHashtable(Hashtable aHashtable, object? aKey, object aValue)
+	private static void AddKeyAndValueToHashtable(Hashtable aHashtable, object aKey, object aValue)
 	{
 		if (aKey == null || aValue == null) return;
 
@@ -150,7 +150,7 @@ public class BlogSphere
 				return;
 			}
 
-			string? item_guid_link = GetGuidLink(item);
+			string item_guid_link = GetGuidLink(item);
 
 			// The item is removed first, so re-adding it drops entries left from an earlier
 			// version of its description before the new ones are built.
@@ -170,7 +170,7 @@ public class BlogSphere
 				// Get urls in description
 				IList ahrefs = MLHelper.FindLinks(item.Description);
 
-				Uri url_root = new Uri(item.GetFeed()!.Url!);
+				Uri url_root = new Uri(item.GetFeed().Url);
 				Uri url_item = new Uri(url_root, item.Link);
 
 				foreach (AHref ahref in ahrefs)
@@ -221,7 +221,7 @@ public class BlogSphere
 
 		// Add comment item too
 		if (item.CommentFeedContents != null)
-			AddFeed(item.CommentFeedContents.Feed!);
+			AddFeed(item.CommentFeedContents.Feed);
 	}
 
 	/// <summary>
@@ -232,13 +232,13 @@ public class BlogSphere
 		Hashtable urls = [];
 		foreach (ILinkable linkable in rssItems)
 		{
-			string link = linkable.Link!;
+			string link = linkable.Link;
 			if (link != null && !urls.ContainsKey(link))
 				urls.Add(link, null);
 
 			if (linkable is RssItem item)
 			{
-				string? item_guid_link = GetGuidLink(item);
+				string item_guid_link = GetGuidLink(item);
 				if (item_guid_link != null && !urls.ContainsKey(item_guid_link))
 					urls.Add(item_guid_link, null);
 			}
@@ -258,7 +258,7 @@ public class BlogSphere
 
 		lock (typeof(BlogSphere))
 		{
-			IList? ahrefsInDescription = (IList)_rssItem_2_ahrefsInDescription[rssItem];
+			IList ahrefsInDescription = (IList)_rssItem_2_ahrefsInDescription[rssItem];
 			if (ahrefsInDescription == null)
 				return EMPTY_LIST;
 
@@ -269,7 +269,7 @@ public class BlogSphere
 			{
 				if (!itemUrls.ContainsKey(ahref.Link))
 				{
-					IList? links = (IList)_identifyingUrl_2_rssItem[ahref.Link];
+					IList links = (IList)_identifyingUrl_2_rssItem[ahref.Link];
 					if (links != null)
 					{
 						foreach (RssItem link in links)
@@ -298,7 +298,7 @@ public class BlogSphere
 		{
 			ArrayList itemResponses = new ArrayList(4);
 
-			string? url = rssItem.Link;
+			string url = rssItem.Link;
 			if (url != null && url.Length > 0)
 			{
 				IList items = (IList)_url_2_rssItemThatLinksToIt[url];
@@ -311,7 +311,7 @@ public class BlogSphere
 			}
 
 			// Get guid link too
-			string? item_guid_link = GetGuidLink(rssItem);
+			string item_guid_link = GetGuidLink(rssItem);
 			if (item_guid_link != null)
 			{
 				IList items = (IList)_url_2_rssItemThatLinksToIt[item_guid_link];
@@ -340,7 +340,7 @@ public class BlogSphere
 
 			if (url != null && url.Length > 0)
 			{
-				IList? items = (IList)_url_2_rssItemThatLinksToIt[url];
+				IList items = (IList)_url_2_rssItemThatLinksToIt[url];
 				if (items != null)
 				{
 					foreach (RssItem item in items)
@@ -367,7 +367,7 @@ public class BlogSphere
 
 		lock (typeof(BlogSphere))
 		{
-			IList? ahrefsInDescription = (IList)_rssItem_2_ahrefsInDescription[rssItem];
+			IList ahrefsInDescription = (IList)_rssItem_2_ahrefsInDescription[rssItem];
 			if (ahrefsInDescription == null)
 				return EMPTY_LIST;
 
@@ -378,10 +378,10 @@ public class BlogSphere
 			{
 				if (!itemUrls.Contains(ahref.Link))
 				{
-					IList? links = (IList)_identifyingUrl_2_rssItem[ahref.Link];
+					IList links = (IList)_identifyingUrl_2_rssItem[ahref.Link];
 					if (links == null)
 					{
-						IList? items = (IList)_url_2_rssItemThatLinksToIt[ahref.Link];
+						IList items = (IList)_url_2_rssItemThatLinksToIt[ahref.Link];
 						if (items != null)
 						{
 							foreach (RssItem item in items)
@@ -416,10 +416,10 @@ public class BlogSphere
 		{
 			ArrayList identicalItems = new ArrayList(4);
 
-			string? url = rssItem.Link;
+			string url = rssItem.Link;
 			if (url != null && url.Length > 0)
 			{
-				IList? identicalItemList = (IList)_identifyingUrl_2_rssItem[url];
+				IList identicalItemList = (IList)_identifyingUrl_2_rssItem[url];
 				if (identicalItemList?.Count > 1)
 				{
 					foreach (RssItem item in identicalItemList)
@@ -429,10 +429,10 @@ public class BlogSphere
 			}
 
 			// Get guid link too
-			string? item_guid_link = GetGuidLink(rssItem);
+			string item_guid_link = GetGuidLink(rssItem);
 			if (item_guid_link != null)
 			{
-				IList? identicalItemList = (IList)_identifyingUrl_2_rssItem[item_guid_link];
+				IList identicalItemList = (IList)_identifyingUrl_2_rssItem[item_guid_link];
 				if (identicalItemList?.Count > 1)
 				{
 					foreach (RssItem item in identicalItemList)
@@ -467,11 +467,11 @@ public class BlogSphere
 					if (!itemUrls.ContainsKey(ahref.Link))
 					{
 						// Check for links first
-						IList? linkList = (IList)_identifyingUrl_2_rssItem[ahref.Link];
+						IList linkList = (IList)_identifyingUrl_2_rssItem[ahref.Link];
 						if (linkList?.Count > 0) return true;
 
 						// Check for responses
-						IList? responseList = (IList)_url_2_rssItemThatLinksToIt[ahref.Link];
+						IList responseList = (IList)_url_2_rssItemThatLinksToIt[ahref.Link];
 						if (responseList?.Count > 1)
 						{
 							foreach (RssItem item in responseList)
@@ -482,11 +482,11 @@ public class BlogSphere
 			}
 
 			// Check for identical items
-			string? url = rssItem.Link;
+			string url = rssItem.Link;
 			if (url != null && url.Length > 0)
 			{
 				// Check for identical items
-				IList? identicalItemList = (IList)_identifyingUrl_2_rssItem[url];
+				IList identicalItemList = (IList)_identifyingUrl_2_rssItem[url];
 				if (identicalItemList?.Count > 1)
 				{
 					foreach (RssItem item in identicalItemList)
@@ -494,7 +494,7 @@ public class BlogSphere
 				}
 
 				// Check for responses
-				IList? responses = (IList)_url_2_rssItemThatLinksToIt[url];
+				IList responses = (IList)_url_2_rssItemThatLinksToIt[url];
 				if (responses != null)
 				{
 					foreach (RssItem item in responses)
@@ -503,11 +503,11 @@ public class BlogSphere
 			}
 
 			// Check for identical items using guid link
-			string? item_guid_link = GetGuidLink(rssItem);
+			string item_guid_link = GetGuidLink(rssItem);
 			if (item_guid_link != null)
 			{
 				// Check for identical items
-				IList? identicalItemList = (IList)_identifyingUrl_2_rssItem[item_guid_link];
+				IList identicalItemList = (IList)_identifyingUrl_2_rssItem[item_guid_link];
 				if (identicalItemList?.Count > 1)
 				{
 					foreach (RssItem item in identicalItemList)
@@ -515,7 +515,7 @@ public class BlogSphere
 				}
 
 				// Check for responses
-				IList? responses = (IList)_url_2_rssItemThatLinksToIt[item_guid_link];
+				IList responses = (IList)_url_2_rssItemThatLinksToIt[item_guid_link];
 				if (responses != null)
 				{
 					foreach (RssItem item in responses)
