@@ -188,8 +188,7 @@ public class BlogSphere
 							url_absolute = ahref_link;
 						else
 						{
-							 Uri temp = new Uri(url_item, ahref_link);
-							url_absolute = temp.AbsoluteUri;
+							url_absolute = new Uri(url_item, ahref_link).AbsoluteUri;
 							// Relative links are stored back as absolute URLs, so later lookups by
 							// ahref.Link match the keys recorded in _url_2_rssItemThatLinksToIt.
 							ahref.Link = url_absolute; // ahref.Link is read by other places, so update it
