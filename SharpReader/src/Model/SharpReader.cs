@@ -989,8 +989,7 @@ namespace SharpReader.Model
 		/// </summary>
 		static RssItemFilter()
 		{
-			string[] empty = new string[0];
-			EMPTY_FILTER = new RssItemFilter(empty, 0, false, false, -1);
+			EMPTY_FILTER = new RssItemFilter(new string[0], 0, false, false, -1);
 		}
 	}
 }

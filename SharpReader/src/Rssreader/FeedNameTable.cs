@@ -496,8 +496,7 @@ namespace SharpReader.Rssreader
 		/// </summary>
 		public static FeedNameTable getInstance()
 		{
-		    FeedNameTable instance = new FeedNameTable();
-		    return instance;
+		    return new FeedNameTable();
 		}
 	}
 }
