@@ -803,8 +803,7 @@ namespace SharpReader.Rssreader {
 						string tempDateString = dateString.Substring(0, dateString.Length-4) + " GMT";
 						// Recursive call so the GMT form gets the same full chain of attempts; any
 						// FormatException from it propagates to the caller.
-						DateTime tempReturnValue = ParseDate(tempDateString);
-						return tempReturnValue.AddHours(tempHours);
+						return ParseDate(tempDateString).AddHours(tempHours);
 					}
 					throw e;
 				}
