@@ -1173,14 +1173,12 @@ namespace SharpReader.OPML
 		public OpmlOutline(RssFeedNode rssNode)
 		{
 			Title = rssNode.Name;
-            RssFeedsCategory cat;
-            RssFeed feed;
 
 			// Any node that is not a category is taken to be an RssFeed; only feeds get a type and
 			// URLs.
 			if (rssNode is RssFeedsCategory)
 			{
-                cat = (RssFeedsCategory)rssNode;
+                RssFeedsCategory cat = (RssFeedsCategory)rssNode;
 				foreach (RssFeedNode node in cat.Feeds)
 				{
 					Outlines.Add(new OpmlOutline(node));
@@ -1188,7 +1186,7 @@ namespace SharpReader.OPML
 			}
 			else
 			{
-                feed = (RssFeed)rssNode;
+                RssFeed feed = (RssFeed)rssNode;
                 HtmlUrl = feed.Contents.WebPageUrl;
                 XmlUrl = feed.Url;
                 Description = feed.Contents.Description;
