@@ -299,10 +299,10 @@ namespace SharpReader.Rssreader
 						_feedContents.Description = ReadAtomTextField();
 					else if (tagName == _feedNameTable.InternLink)
 					{
-						// The current URL is passed in so GetAtomLink2 can keep it when this link
+						// The current URL is passed in so GetAtomLinkOrEnclosure can keep it when this link
 						// is not a better match.
 						string link = _feedContents.WebPageUrl;
-						if (GetAtomLink2(ref link, xmlBase) == AtomLinkType.Link)
+						if (GetAtomLinkOrEnclosure(ref link, xmlBase) == AtomLinkType.Link)
 							_feedContents.WebPageUrl = link;
 					}
 					else if (tagName == _feedNameTable.InternAuthor)
@@ -424,7 +424,7 @@ namespace SharpReader.Rssreader
 		/// Writes to link only when returning Link or Enclosure; with Unknown the caller's value is
 		/// left as it was.
 		/// </summary>
-		private AtomLinkType GetAtomLink2(ref string link, Uri xmlBase)
+		private AtomLinkType GetAtomLinkOrEnclosure(ref string link, Uri xmlBase)
 		{
 			string rel = _xmlReader.GetAttribute("rel");
 
@@ -935,9 +935,9 @@ namespace SharpReader.Rssreader
 					else if (namespaceURI == _feedNameTable.InternNamespaceAtom)
 					{
 						// The link taken so far is passed in, so a later alternate replaces it
-						// only when GetAtomLink2 prefers it.
+						// only when GetAtomLinkOrEnclosure prefers it.
 						string link = item.Link;
-						switch (GetAtomLink2(ref link, xmlBase))
+						switch (GetAtomLinkOrEnclosure(ref link, xmlBase))
 						{
 							case AtomLinkType.Link:
 								item.Link = link;
