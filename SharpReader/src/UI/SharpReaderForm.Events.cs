@@ -28,13 +28,11 @@ namespace SharpReader.UI {
        /// </summary>
        protected override void WndProc(ref Message msg)
 		{
-			// WM_QUERYENDSESSION
-			if(msg.Msg == 0x11) {
+			if(msg.Msg == Win32API.WM_QUERYENDSESSION) {
 				_logger.Debug("Caught WM_QUERYENDSESSION - shutting down application...");
 				_forceShutdown = true;
 				ExitApplication();
-			} else if(msg.Msg == 0x4A)	{
-				// WM_COPYDATA
+			} else if(msg.Msg == Win32API.WM_COPYDATA)	{
 				COPYDATASTRUCT st = (COPYDATASTRUCT)Marshal.PtrToStructure(msg.LParam, typeof(COPYDATASTRUCT));
 				// lpData is read as a UTF-16 string, so the sending process must pack the URL as
 				// UTF-16 with a terminating null.
@@ -79,8 +77,7 @@ namespace SharpReader.UI {
 		{
 			try {
 				switch(m.Msg) {
-						// WM_MOUSEWHEEL
-					case 0x20A: {
+					case Win32API.WM_MOUSEWHEEL: {
 							// MousePosition is in screen coordinates, and those are the
 							// coordinates packed into the forwarded lParam.
 							Point mpos = MousePosition;
@@ -104,7 +101,7 @@ namespace SharpReader.UI {
 								Win32API.SetFocus(htmlDoc);
 
 								// send the message
-								Win32API.SendMessage(htmlDoc, 0x20A, m.WParam.ToInt32(), (int)((mpos.Y << 16) + mpos.X));
+								Win32API.SendMessage(htmlDoc, Win32API.WM_MOUSEWHEEL, m.WParam.ToInt32(), (mpos.Y << 16) + mpos.X);
 
 								// restore focus
 								Win32API.SetFocus(oldFocus);
@@ -116,7 +113,7 @@ namespace SharpReader.UI {
 								if(ctrl != null) {
 									// lParam packs Y into the high word and X into the low word.
 									// For example, X=300 and Y=200 gives (200<<16)+300 = 13107500.
-									Win32API.SendMessage(ctrl.Handle, 0x20A, (int)m.WParam, (int)((mpos.Y << 16) + mpos.X));
+									Win32API.SendMessage(ctrl.Handle, Win32API.WM_MOUSEWHEEL, (int)m.WParam, (mpos.Y << 16) + mpos.X);
 									return true;
 								}
 							}
@@ -124,14 +121,13 @@ namespace SharpReader.UI {
 						break;
 					// Left and right button down (0x201, 0x204) count as user activity. Restarting
 					// the timer pushes the auto-save back, so it only fires after a quiet period.
-					case 0x201: 
-					case 0x204: 
+					case Win32API.WM_LBUTTONDOWN: 
+					case Win32API.WM_RBUTTONDOWN: 
 						_tmrAutoSave.Stop();
 						_tmrAutoSave.Start();
 						break;
 
-						// WM_KEYDOWN
-					case 0x100: {
+					case Win32API.WM_KEYDOWN: {
 							_tmrAutoSave.Stop();
 							_tmrAutoSave.Start();
 
