@@ -133,7 +133,7 @@ namespace SharpReader.UI {
 
 							if(_formIsActive) {
 								// Only the low 16 bits of wParam hold the virtual-key code.
-								Keys keyCode = (Keys)(int)((long)m.WParam & 0xFFFF);
+								Keys keyCode = (Keys)((long)m.WParam & 0xFFFF);
 
 								// Ctrl must be the only modifier held, because ModifierKeys is
 								// compared for equality. Ctrl+Shift+Up therefore does not match.
@@ -151,7 +151,7 @@ namespace SharpReader.UI {
 								} else if(keyCode == Keys.Tab) {
 									// Plain Tab moves focus tree → properties or list → browser.
 									// The Shift+Tab branch below moves the other way.
-									if(Control.ModifierKeys == (Keys)0) {
+									if(Control.ModifierKeys == Keys.None) {
 										if(_treeView.Focused) {
 											if(_gbFeedProperties.Visible)
 												_nodeProperties.Focus();
@@ -171,7 +171,7 @@ namespace SharpReader.UI {
 											return true;
 										}
 									}
-								} else if(keyCode == Keys.Space && Control.ModifierKeys == (Keys)0) {
+								} else if(keyCode == Keys.Space && Control.ModifierKeys == Keys.None) {
 									// The tree view is excluded while it is editing a label, so
 									// Space can still be typed into the node name.
 									if(_listView.Focused || (_treeView.Focused && !_treeView.LabelEdit)) {
@@ -200,13 +200,13 @@ namespace SharpReader.UI {
 								} else if(keyCode == Keys.F5 && Control.ModifierKeys == Keys.Shift) {
 									((RssFeedsCategory)_treeView.Nodes[0].Tag).RefreshContents();
 									return true;
-								} else if(keyCode == Keys.F6 && Control.ModifierKeys == (Keys)0) {
+								} else if(keyCode == Keys.F6 && Control.ModifierKeys == Keys.None) {
 									_treeView.Focus();
 									return true;
-								} else if(keyCode == Keys.F7 && Control.ModifierKeys == (Keys)0) {
+								} else if(keyCode == Keys.F7 && Control.ModifierKeys == Keys.None) {
 									_listView.Focus();
 									return true;
-								} else if(keyCode == Keys.F8 && Control.ModifierKeys == (Keys)0) {
+								} else if(keyCode == Keys.F8 && Control.ModifierKeys == Keys.None) {
 									FocusWebBrowser();
 									return true;
 								}
@@ -522,7 +522,7 @@ namespace SharpReader.UI {
 			lvhti.iItem =
 			lvhti.iSubItem = 0;
 
-			Win32API.SendMessage(_listView.Handle, (int)(Win32API.LVM_SUBITEMHITTEST), 0, ref lvhti);
+			Win32API.SendMessage(_listView.Handle, Win32API.LVM_SUBITEMHITTEST, 0, ref lvhti);
 			// Only a click on the state icon (the plus/minus) toggles expansion; a click elsewhere
 			// on the row is ignored here.
 			if(lvhti.flags == ListViewHitTestFlags.LVHT_ONITEMSTATEICON) {

@@ -362,7 +362,7 @@ namespace SharpReader.UI
 		
 		private void miUnsubscribeFeed_Click(object sender, System.EventArgs e)
 		{
-			TreeNode t = ((TreeView)_treeView).SelectedNode;
+			TreeNode t = _treeView.SelectedNode;
 			if (t != null)
 			{
 				TreeNode parent = t.Parent;
@@ -388,11 +388,11 @@ namespace SharpReader.UI
 
 		private void RenameSelectedFeedNode()
 		{
-			TreeNode treeNode = ((TreeView)_treeView).SelectedNode;
+			TreeNode treeNode = _treeView.SelectedNode;
 			if (treeNode != null)
 			{
 				treeNode.Text = ((RssFeedNode)treeNode.Tag).Name;
-				((TreeView)_treeView).LabelEdit = true;
+				_treeView.LabelEdit = true;
 				treeNode.BeginEdit();
 			}
 		}
@@ -400,13 +400,13 @@ namespace SharpReader.UI
 		private void miAddCategory_Click(object sender, System.EventArgs e)
 		{
 			// Find category to add category to. ignore otherwise.
-			TreeNode parentNode = ((TreeView)_treeView).SelectedNode;
+			TreeNode parentNode = _treeView.SelectedNode;
 			if (parentNode != null && parentNode.Tag is RssFeedsCategory)
 			{
 				TreeNode t = new TreeNode("New Category",2,2);
 				parentNode.Nodes.Insert(0,t);
 				parentNode.Expand();
-				((TreeView)_treeView).SelectedNode = t;
+				_treeView.SelectedNode = t;
 				parentNode.TreeView.LabelEdit = true;
 				t.BeginEdit();
 			}
@@ -792,14 +792,14 @@ namespace SharpReader.UI
 			RssFeedNode feedNode = _appSettings.SubscribedFeeds.FindFeedByUrl(url);
 			if (feedNode != null)
 			{
-				((TreeView)_treeView).SelectedNode = (TreeNode) feedNode.Tag;
-				((TreeView)_treeView).SelectedNode.EnsureVisible();
+				_treeView.SelectedNode = (TreeNode) feedNode.Tag;
+				_treeView.SelectedNode.EnsureVisible();
 				feedNode.RefreshContents();
 			}
 			else
 			{
 				// Creating ad hoc feed and loading the feed
-				((TreeView)_treeView).SelectedNode = null;
+				_treeView.SelectedNode = null;
 				_statusBarPanel1.Text = "Opening page " + url + "...";
 				if (_currentFeedNode != null && _currentFeedNode.Tag == null)
 				{
