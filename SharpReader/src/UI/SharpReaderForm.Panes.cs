@@ -21,6 +21,7 @@ using SharpReader.Settings;
 using SharpReader.Util;
 using SharpReader.Model;
 using SharpReader.Blogsphere;
+using SharpReader.Subscriptionserver;
 using System.Collections.Generic;
 
 namespace SharpReader.UI
@@ -341,7 +342,7 @@ namespace SharpReader.UI
 			string s = url.ToLower();
             if (s.StartsWith("http://") || s.StartsWith("https://") || s.StartsWith("ftp://"))
             {
-                if (s != "http://127.0.0.1:12108/sharpreader/page.html")
+                if (s != PageServer.REQUEST_URL)
                 {
                     _logger.Debug("Opening \"" + url + "\" in an external browser");
                     if (internetExplorerIsDefaultBrowser())
@@ -426,7 +427,7 @@ namespace SharpReader.UI
 			lock(_webBrowser)
 			{
 				string currentUrl = _webBrowser.LocationURL;
-				if (currentUrl.Length == 0 || currentUrl == "http://127.0.0.1:12108/sharpreader/page.html")
+				if (currentUrl.Length == 0 || currentUrl == PageServer.REQUEST_URL)
                     OpenUrlInMiniBrowser("about:blank");
 			}
 		}
@@ -438,7 +439,7 @@ namespace SharpReader.UI
         private void OpenUrlInMiniBrowser(string url)
         {
 			int status;
-			if (url.StartsWith("http://") && url != "http://127.0.0.1:12108/sharpreader/page.html")
+			if (url.StartsWith("http://") && url != PageServer.REQUEST_URL)
 			{
 				// allow loading of local files even when not connected to the internet
 				if(!Win32API.InternetGetConnectedState(out status, 0))
@@ -723,7 +724,7 @@ namespace SharpReader.UI
 			// store html for access from native URLMONWrapper
 			_currentItemHtml = html;
 
-			OpenUrlInMiniBrowser("http://127.0.0.1:12108/sharpreader/page.html");
+			OpenUrlInMiniBrowser(PageServer.REQUEST_URL);
 		}
 
 		/// <summary>
