@@ -288,8 +288,6 @@ namespace SharpReader.UI {
 			} finally {
 				Cursor = Cursors.Default;
 			}
-
-			return;
 		}
 		
         private void cbFilterAge_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -621,7 +619,6 @@ namespace SharpReader.UI {
 				// get the index of the item, and the indent level
 				int index = lvItem.Index;
 				int indentLevel = Win32API.GetListViewItemIndent(_listView, index);
-				index = lvItem.Index;
 
 				// save index of currently focused item, update after expanding
 				int focusedItem = (_listView.FocusedItem != null) ? _listView.FocusedItem.Index : -1;
@@ -942,8 +939,6 @@ namespace SharpReader.UI {
 			_navigateInternally = false;
 
 			if(bOpenLinksInExternalBrowser) {
-				_navigateInternally = false;
-
 				// Open URL externally
 				OpenUrlInSeparateWindow(url);
 				// Cancelling stops the embedded browser once the URL has been handed to an

@@ -772,9 +772,9 @@ namespace SharpReader.UI
 			if (url.IndexOf ( ":/" ) == -1 && url.Trim().Length > 0) 
 			{
 				if (url.IndexOf ( "." )== -1)
-					return url = "http://www." + url + ".com";
+					return "http://www." + url + ".com";
 				else
-					return url = "http://" + url ;
+					return "http://" + url ;
 			} 
 			else
 			{
