@@ -339,19 +339,19 @@ namespace SharpReader.UI
 		private void OpenUrlInSeparateWindow(string url)
 		{
 			if (url == null) return;
-			string s = url.ToLower();
-            if (s.StartsWith("http://") || s.StartsWith("https://") || s.StartsWith("ftp://"))
+			string lowerUrl = url.ToLower();
+            if (lowerUrl.StartsWith("http://") || lowerUrl.StartsWith("https://") || lowerUrl.StartsWith("ftp://"))
             {
-                if (s != PageServer.REQUEST_URL)
+                if (lowerUrl != PageServer.REQUEST_URL)
                 {
                     _logger.Debug("Opening \"" + url + "\" in an external browser");
                     if (internetExplorerIsDefaultBrowser())
                     {
-                        object obj2 = null;
-                        object url2 = "_blank";
-                        object o = url;
+                        object missing = null;
+                        object targetFrame = "_blank";
+                        object urlArg = url;
                         _popupAllowed = true;
-                        _webBrowser.Navigate2( ref o, ref obj2, ref url2, ref obj2, ref obj2 );
+                        _webBrowser.Navigate2( ref urlArg, ref missing, ref targetFrame, ref missing, ref missing );
                     }
                     else
                     {
@@ -616,14 +616,14 @@ namespace SharpReader.UI
                         {
                             noOfComments = rssItem.CommentFeedContents.Items.Count;
                         }
-                        foreach (RssItem i in rssItem.CommentFeedContents.Items)
+                        foreach (RssItem comment in rssItem.CommentFeedContents.Items)
                         {
-                            if (i.IsDeleted)
+                            if (comment.IsDeleted)
                             {
                                 noOfComments--;
                                 continue;
                             }
-                            if (i.IsRead)
+                            if (comment.IsRead)
                             {
                                 read++;
                             }
