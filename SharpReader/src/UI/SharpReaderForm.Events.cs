@@ -903,8 +903,8 @@ namespace SharpReader.UI {
 			Guid iidEvent = typeof(DWebBrowserEvents).GUID;
 			// The connection point and cookie are kept in fields, so the sink can be identified
 			// later.
-			cpc.FindConnectionPoint(ref iidEvent, out icp);
-			icp.Advise(this, out cookie);
+			cpc.FindConnectionPoint(ref iidEvent, out _connectionPoint);
+			_connectionPoint.Advise(this, out _connectionCookie);
 		}
 
 		private void hilightSearchWords() {

@@ -64,8 +64,8 @@ namespace SharpReader.UI {
 		private bool _lockBrowser, _navigateInternally, _popupAllowed, _forceShutdown, _formIsActive;
 		private IComparer _listViewItemSorter;
 		private TreeNode _toolTippedTreeNode;
-		private UCOMIConnectionPoint icp;
-		private int cookie;
+		private UCOMIConnectionPoint _connectionPoint;
+		private int _connectionCookie;
 
 		// flag column: text and background by RssItem.Flag + 1 (no flag, 0 .. 9)
 		private static readonly string[] flagText = { "", "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" };

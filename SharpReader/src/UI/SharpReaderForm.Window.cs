@@ -48,8 +48,8 @@ namespace SharpReader.UI {
 				Application.ThreadException -= new ThreadExceptionEventHandler(OnThreadException);
 				Application.RemoveMessageFilter(this);
 				StopServers();
-				if (icp != null)
-					icp.Unadvise(cookie);
+				if (_connectionPoint != null)
+					_connectionPoint.Unadvise(_connectionCookie);
 				if (components != null)
 					components.Dispose();
 			}
