@@ -159,13 +159,13 @@ namespace SharpReader.UI {
 
 			// UrlEncode writes spaces as '+', which mail clients keep literally in a mailto link,
 			// so they become %20.
-			string summaryArg = "mailto:bugreports@feedreader.example?subject=" + 
+			string mailtoUrl = "mailto:bugreports@feedreader.example?subject=" + 
 				System.Web.HttpUtility.UrlEncode(subject).Replace("+", "%20") +
 				"&body=" + 
 				System.Web.HttpUtility.UrlEncode(body).Replace("+", "%20");
 			
 			// Starting a mailto URI hands the draft to the default mail handler.
-			SharpReader.Util.ShellOpener.Open(summaryArg);
+			SharpReader.Util.ShellOpener.Open(mailtoUrl);
 		}
 
 	}
