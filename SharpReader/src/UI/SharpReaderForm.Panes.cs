@@ -787,8 +787,7 @@ namespace SharpReader.UI
 			string url = _tbRssUrl.Text.Trim();
 			if (url.Length == 0) return;
 
-			DropdownStringSource source = (DropdownStringSource) _formManager.GetStringSource(_tbRssUrl);
-			source.AddString(url);
+			((DropdownStringSource)_formManager.GetStringSource(_tbRssUrl)).AddString(url);
 
 			RssFeedNode feedNode = _appSettings.SubscribedFeeds.FindFeedByUrl(url);
 			if (feedNode != null)
