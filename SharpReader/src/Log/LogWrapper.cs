@@ -157,7 +157,7 @@ namespace SharpReader.Log {
 
 		#endregion
 
-		#region ILoggingWrapper implementation
+		#region ILoggerWrapper implementation
 
 		public ILogger Logger {
 			get { return null; }
